@@ -1,13 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
-using C1.WPF.RichTextBox;
 using C1.WPF.PdfViewer;
 using System.Windows.Interop;
-using C1.WPF.FlexGrid;
-using C1.WPF.Excel;
-using C1.WPF.RichTextBox.RtfFilter;
-using Skybound.Gecko;
-using System.Windows.Forms.Integration;
 
 namespace FreeDocumentViewer
 {
