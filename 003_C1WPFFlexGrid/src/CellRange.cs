@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -6,6 +8,135 @@ using C1.Util;
 
 namespace C1.WPF.FlexGrid
 {
+    #region ** CellRange struct
+    /// <summary>
+    /// A rectangular range of cells. Row and Column are the cursor corner, Row2 and Column2 the
+    /// anchor, so a range may be given in reverse; TopRow, BottomRow, LeftColumn and RightColumn
+    /// are its normalized bounds.
+    /// </summary>
+    public struct CellRange
+    {
+        int _row, _col, _row2, _col2;
+
+        /// <summary>
+        /// Initializes a range holding a single cell.
+        /// </summary>
+        public CellRange(int row, int col) : this(row, col, row, col) { }
+        /// <summary>
+        /// Initializes a range from its cursor (row, col) and anchor (row2, col2) corners.
+        /// </summary>
+        public CellRange(int row, int col, int row2, int col2)
+        {
+            _row = row; _col = col; _row2 = row2; _col2 = col2;
+        }
+        /// <summary>
+        /// Initializes a range from the Grid.Row, Grid.Column and span properties of an element.
+        /// </summary>
+        public CellRange(UIElement e)
+        {
+            _row = (int)e.GetValue(Grid.RowProperty);
+            _col = (int)e.GetValue(Grid.ColumnProperty);
+            _row2 = _row + (int)e.GetValue(Grid.RowSpanProperty) - 1;
+            _col2 = _col + (int)e.GetValue(Grid.ColumnSpanProperty) - 1;
+        }
+        /// <summary>
+        /// Gets an invalid range; GridPanel.Invalidate takes it for the whole panel.
+        /// </summary>
+        public static CellRange Empty
+        {
+            get { return new CellRange(-1, -1); }
+        }
+        public int Row { get { return _row; } set { _row = value; } }
+        public int Column { get { return _col; } set { _col = value; } }
+        public int Row2 { get { return _row2; } set { _row2 = value; } }
+        public int Column2 { get { return _col2; } set { _col2 = value; } }
+        public int TopRow { get { return Math.Min(_row, _row2); } }
+        public int BottomRow { get { return Math.Max(_row, _row2); } }
+        public int LeftColumn { get { return Math.Min(_col, _col2); } }
+        public int RightColumn { get { return Math.Max(_col, _col2); } }
+        public int RowSpan { get { return BottomRow - TopRow + 1; } }
+        public int ColumnSpan { get { return RightColumn - LeftColumn + 1; } }
+        /// <summary>
+        /// Gets whether all four indices are set (header queries with -1 are not valid ranges).
+        /// </summary>
+        public bool IsValid
+        {
+            get { return _row > -1 && _col > -1 && _row2 > -1 && _col2 > -1; }
+        }
+        public bool IsSingleCell
+        {
+            get { return _row == _row2 && _col == _col2; }
+        }
+        /// <summary>
+        /// Gets every cell of the range as a single-cell range, row by row.
+        /// </summary>
+        public IEnumerable<CellRange> Cells
+        {
+            get
+            {
+                int r2 = BottomRow, c1 = LeftColumn, c2 = RightColumn;
+                for (int r = TopRow; r <= r2; r++)
+                    for (int c = c1; c <= c2; c++)
+                        yield return new CellRange(r, c);
+            }
+        }
+        /// <summary>
+        /// Collapses the range to a single cell.
+        /// </summary>
+        public void SetRange(int row, int col)
+        {
+            _row = _row2 = row;
+            _col = _col2 = col;
+        }
+        public bool ContainsRow(int row)
+        {
+            return row >= TopRow && row <= BottomRow;
+        }
+        public bool ContainsColumn(int col)
+        {
+            return col >= LeftColumn && col <= RightColumn;
+        }
+        public bool Contains(int row, int col)
+        {
+            return ContainsRow(row) && ContainsColumn(col);
+        }
+        public bool Contains(CellRange rng)
+        {
+            return ContainsRow(rng.TopRow) && ContainsRow(rng.BottomRow) && ContainsColumn(rng.LeftColumn) && ContainsColumn(rng.RightColumn);
+        }
+        public bool Intersects(CellRange rng)
+        {
+            return rng.TopRow <= BottomRow && rng.BottomRow >= TopRow && rng.LeftColumn <= RightColumn && rng.RightColumn >= LeftColumn;
+        }
+        /// <summary>
+        /// Gets the normalized overlap of two ranges, or Empty when they do not overlap.
+        /// </summary>
+        public CellRange Intersection(CellRange rng)
+        {
+            if (!Intersects(rng))
+                return Empty;
+            return new CellRange(Math.Max(TopRow, rng.TopRow), Math.Max(LeftColumn, rng.LeftColumn),
+                Math.Min(BottomRow, rng.BottomRow), Math.Min(RightColumn, rng.RightColumn));
+        }
+        public static bool operator ==(CellRange r1, CellRange r2)
+        {
+            return r1._row == r2._row && r1._col == r2._col && r1._row2 == r2._row2 && r1._col2 == r2._col2;
+        }
+        public static bool operator !=(CellRange r1, CellRange r2)
+        {
+            return !(r1 == r2);
+        }
+        public override bool Equals(object obj)
+        {
+            return obj is CellRange && this == (CellRange)obj;
+        }
+        public override int GetHashCode()
+        {
+            return HashCode.Combine(_row, _col, _row2, _col2);
+        }
+    }
+    #endregion
+
     #region ** CellRange
     /// <summary>
     /// Represents a CellRange event arguments.

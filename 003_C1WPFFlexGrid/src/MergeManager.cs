@@ -74,13 +74,13 @@ namespace C1.WPF.FlexGrid {
 				// at a frozen boundary, so the group caption gets room without hiding totals.
 				for (; range.Column > 0; range.Column--) { // extend left
 					if (panel[r, range.Column] != null) break;
-					if (cols[range.Column - 1].GroupAggregate != GroupAggregate.None) break;
+					if (cols[range.Column - 1].GroupAggregate != Aggregate.None) break;
 					if (cols.IsFrozen(range.Column - 1) != xFrozen) break;
 				}
 				for (; range.Column2 < panel.Columns.Count - 1; range.Column2++) { // extend right
 					if (panel[r, range.Column2 + 1] != null) break;
-					if (cols[range.Column2].GroupAggregate != GroupAggregate.None) break;
-					if (cols[range.Column2 + 1].GroupAggregate != GroupAggregate.None) break;
+					if (cols[range.Column2].GroupAggregate != Aggregate.None) break;
+					if (cols[range.Column2 + 1].GroupAggregate != Aggregate.None) break;
 					if (cols.IsFrozen(range.Column2 + 1) != xFrozen) break;
 				}
 				return range;
