@@ -63,9 +63,8 @@ namespace C1.WPF.FlexGrid
                             if (decimal.TryParse(val.ToString(), NumberStyles.Any, culture, out value))
                                 succeed = true;
                         }
-                        // Values that fail both conversions add nothing to sum, min or max, but
-                        // still reach the count increment below, so Count and the averages include
-                        // them.
+                        // Values that fail both conversions are skipped: they add nothing to
+                        // sum, min, max or the count.
                         if (succeed)
                         {
                             // handle first value
@@ -81,10 +80,10 @@ namespace C1.WPF.FlexGrid
                             // update min/max
                             if (value < min) min = value;
                             if (value > max) max = value;
-                        }
 
-                        // update count
-                        cnt++;
+                            // update count
+                            cnt++;
+                        }
                     }
                 }
             }

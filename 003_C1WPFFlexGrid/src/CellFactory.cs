@@ -135,9 +135,9 @@ namespace C1.WPF.FlexGrid
 			{
 				case CellType.Cell:
 					var row = grid.Rows[range.Row] as GroupRow;
-					// Group-row content in column 0 is left-aligned so that it reads next to the
-					// tree glyph, whatever alignment the column uses.
-					if (row != null && range.Column == 0)
+					// Group-row content in the first visible column is left-aligned so that it reads
+					// next to the tree glyph, whatever alignment the column uses.
+					if (row != null && range.Column <= grid.Columns.FirstVisibleIndex)
 					{
 						var fe = bdr.Child as FrameworkElement;
 						if (fe != null)

@@ -174,7 +174,7 @@ namespace C1.WPF.FlexGrid
                 return;
 
             // look for keys
-            switch (e.Key)
+            switch (e.Key == Key.System ? e.SystemKey : e.Key)
             {
                 case Key.Up:
                     // Up and Down wrap around: Up from index 0 goes to the last item, Down from

@@ -107,6 +107,7 @@ namespace C1.WPF.FlexGrid
                 // raise prepare event
                 e = new CellEditEventArgs(_grid.Cells, rgPending, _editor, false);
                 _grid.OnPrepareCellForEdit(e);
+                _editor = e.Editor;
 
                 // activate editor(s)
                 _editRange = rgPending;
@@ -193,7 +194,8 @@ namespace C1.WPF.FlexGrid
             _grid.Cells.Invalidate(_editRange);
 
             // update footer aggregates
-            _grid.UpdateFooterAggregates(_grid.Columns[e.Column]);
+            if (_grid.IsRangeValid(_editRange))
+                _grid.UpdateFooterAggregates(_grid.Columns[e.Column]);
 
             // raise done event
             _grid.OnCellEditEnded(e);
@@ -251,6 +253,7 @@ namespace C1.WPF.FlexGrid
                 // hook to KeyDown and PreviewKeyDown so we can handle navigation keys in the editors
                 _editor.KeyDown += new KeyEventHandler(_editor_KeyDown);
                 _editor.PreviewKeyDown += new KeyEventHandler(_editor_PreviewKeyDown);
+                Validation.AddErrorHandler(_editor, (s, e) => { if (e.Action == ValidationErrorEventAction.Added) _validationErrors = e; });
 
                 // find first child that is focusable
                 var focus = C1.Util.Util.GetFirstChildOfType<Control>(_editor);

@@ -94,7 +94,7 @@ namespace C1.WPF.FlexGrid {
 						}
 						break;
 					case Key.Tab:
-						if (_grid.KeyActionTab != KeyAction.None && _grid.KeyActionTab != KeyAction.None) {
+						if (_grid.KeyActionTab != KeyAction.None) {
 							MoveSelection(_grid.KeyActionTab);
 							e.Handled = true;
 
