@@ -91,7 +91,7 @@ namespace C1.WPF.FlexGrid {
 			}
 			Rows.Reset(rows);
 			foreach (var col in Columns) {
-				if (col.GroupAggregate != Aggregate.None) UpdateFooterAggregates(col);
+				UpdateFooterAggregates(col);
 			}
 			Invalidate();
 		}
@@ -230,6 +230,10 @@ namespace C1.WPF.FlexGrid {
 		/// column footers (over all rows).
 		/// </summary>
 		internal void UpdateFooterAggregates(Column col) {
+			if (col.GroupAggregate != Aggregate.None) SetAggregates(col);
+		}
+		// writes the column's aggregates, or clears them when it has none
+		internal void SetAggregates(Column col) {
 			int c = col.Index;
 			if (c < 0 || col.Grid != this) return;
 			var agg = col.GroupAggregate;

@@ -43,6 +43,10 @@ namespace C1.WPF.FlexGrid {
 
 		#region ** ctor
 
+		static C1FlexGrid() {
+			// no theme style: the grid builds its own parts
+			DefaultStyleKeyProperty.OverrideMetadata(typeof(C1FlexGrid), new FrameworkPropertyMetadata(typeof(C1FlexGrid)));
+		}
 		public C1FlexGrid() {
 			// panels: the data cells own Rows and Columns, the headers and footers share one axis
 			_cells = new GridPanel(this, CellType.Cell, 22, 80);

@@ -285,7 +285,7 @@ namespace C1.WPF.FlexGrid {
 			set {
 				_aggregate = value;
 				var grid = Grid;
-				if (grid != null) grid.UpdateFooterAggregates(this);
+				if (grid != null) grid.SetAggregates(this);
 			}
 		}
 		public PropertyInfo PropertyInfo {
