@@ -142,13 +142,15 @@ namespace C1.WPF.FlexGrid {
 				return _values != null && _values.TryGetValue(col, out value) ? value : null;
 			}
 			set {
-				if (!C1FlexGrid.TryChangeType(col, ref value) && col.PropertyInfo != null) {
-					return;	// a bound property only takes values of its own type
-				}
+				// a bound property only takes values of its own type; an unbound column with a
+				// DataType converts what it can; group and footer rows keep values as given
 				var pi = col.PropertyInfo;
 				if (_dataItem != null && pi != null && pi.DeclaringType.IsInstanceOfType(_dataItem)) {
-					if (pi.CanWrite) pi.SetValue(_dataItem, value, null);
-				} else if (value != null) {
+					if (pi.CanWrite && C1FlexGrid.TryChangeType(col, ref value)) pi.SetValue(_dataItem, value, null);
+					return;
+				}
+				if (pi == null) C1FlexGrid.TryChangeType(col, ref value);
+				if (value != null) {
 					if (_values == null) _values = new Dictionary<Column, object>();
 					_values[col] = value;
 				} else if (_values != null) {
