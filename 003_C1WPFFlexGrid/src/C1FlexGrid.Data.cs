@@ -150,7 +150,10 @@ namespace C1.WPF.FlexGrid {
 				if (gr != null && collapsedLevel < 0 && gr.IsCollapsed) collapsedLevel = gr.Level;
 			}
 			Rows.OnSizeChanged();
-			Invalidate();
+			// the layout drops the hidden rows; the group rows are redrawn for their glyphs
+			for (int r = 0; r < Rows.Count; r++) {
+				if (Rows[r] is GroupRow) _cells.Invalidate(new CellRange(r, 0, r, Math.Max(0, Columns.Count - 1)));
+			}
 		}
 
 		/// <summary>

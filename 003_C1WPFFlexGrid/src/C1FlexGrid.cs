@@ -470,20 +470,21 @@ namespace C1.WPF.FlexGrid {
 			if (start + size + scroll > view) return Math.Max(view - start - size, frozen - start);
 			return scroll;
 		}
+		// double-clicking a splitter sizes to the cells in view (GridPanel measures its cached elements)
 		public void AutoSizeColumn(int col, double extra) {
-			double w = Math.Max(_cells.AutoSizeColumn(col, extra, true), _colHdr.AutoSizeColumn(col, extra, true));
+			double w = Math.Max(_cells.AutoSizeColumn(col, extra, false), _colHdr.AutoSizeColumn(col, extra, false));
 			if (w > 0) Columns[col].Width = new GridLength(w);
 		}
 		public void AutoSizeRow(int row, double extra) {
-			double h = Math.Max(_cells.AutoSizeRow(row, extra, true), _rowHdr.AutoSizeRow(row, extra, true));
+			double h = Math.Max(_cells.AutoSizeRow(row, extra, false), _rowHdr.AutoSizeRow(row, extra, false));
 			if (h > 0) Rows[row].Height = h;
 		}
 		public void AutoSizeFixedColumn(int col, double extra) {
-			double w = Math.Max(_rowHdr.AutoSizeColumn(col, extra, true), _topLeft.AutoSizeColumn(col, extra, true));
+			double w = Math.Max(_rowHdr.AutoSizeColumn(col, extra, false), _topLeft.AutoSizeColumn(col, extra, false));
 			if (w > 0) _rowHdr.Columns[col].Width = new GridLength(w);
 		}
 		public void AutoSizeFixedRow(int row, double extra) {
-			double h = Math.Max(_colHdr.AutoSizeRow(row, extra, true), _topLeft.AutoSizeRow(row, extra, true));
+			double h = Math.Max(_colHdr.AutoSizeRow(row, extra, false), _topLeft.AutoSizeRow(row, extra, false));
 			if (h > 0) _colHdr.Rows[row].Height = h;
 		}
 
