@@ -29,8 +29,15 @@ namespace FreeDocumentViewer
                 case "pdf":
                     ViewerHost.Content = new pdfviewercontrol(file);
                     break;
-                default:
+                case "rtf":
+                    ViewerHost.Content = new textviewercontrol(file, true);
+                    break;
+                case "xls":
+                case "xlsx":
                     ViewerHost.Content = new emptyviewercontrol();
+                    break;
+                default:
+                    ViewerHost.Content = new textviewercontrol(file, false);
                     break;
             }
             Title = Path.GetFileName(file) + " - " + filetypes.getFileDescription(ext) + " - FreeDocumentViewer";
@@ -42,6 +49,11 @@ namespace FreeDocumentViewer
             dialog.Filter = filetypes.getFullFilter();
             if (dialog.ShowDialog(this) == true)
                 ShowFile(dialog.FileName);
+        }
+
+        private void About_Click(object sender, RoutedEventArgs e)
+        {
+            new AboutBox(this).ShowDialog();
         }
     }
 }
