@@ -99,6 +99,9 @@ namespace C1.WPF.RichTextBox.Documents
             _colorTable.Clear();
             _fontTable.Clear();
             _stateStack.Clear();
+            _codePage = CodePage.GetCodePage("1252");
+            _lineSpacingParameter = 0;
+            _pendingLink = null;
 
             // start parsing
             _parser = new RtfParser(rtf);
@@ -153,7 +156,7 @@ namespace C1.WPF.RichTextBox.Documents
             {
                 case @"'":
                     // Escaped bytes below 128 are taken as ASCII; higher ones are mapped through
-                    // the active code page, so a byte not in that table throws.
+                    // the active code page, whose table holds every byte from 128 to 255.
                     AddText((token.Parameter < 128
                         ? (char)token.Parameter
                         : _codePage[token.Parameter]).ToString());
@@ -177,10 +180,12 @@ namespace C1.WPF.RichTextBox.Documents
 
                 case @"colortbl": // state: color table
                     HandleColorTable(token);
+                    PopState(); // the table's group end is read above, not by the main loop
                     break;
 
                 case @"fonttbl": // state: font table
                     HandleFontTable(token);
+                    PopState();
                     // Font 0 becomes the document default font, the one \deff0 points to in the
                     // RTF written by this class.
                     if (_fontTable.TryGetValue(0, out var fontFamilyStr))
@@ -347,7 +352,13 @@ namespace C1.WPF.RichTextBox.Documents
                 // escaped chars
                 case @"u": // unicode
                     AddText(new string((char)token.Parameter, 1));
-                    break; // alernate character representation
+                    // the one-character alternate representation that follows (\uc1) is skipped
+                    var alternate = _parser.PeekToken();
+                    if (alternate.Type == RtfTokenType.Control || alternate.Type == RtfTokenType.Text)
+                    {
+                        AddText(_parser.GetToken().Value.Substring(1));
+                    }
+                    break;
                 case @"tab": // tab
 
                     AddText("\t");
@@ -375,7 +386,7 @@ namespace C1.WPF.RichTextBox.Documents
                     break;
 
                 case @"bullet":
-                    AddText("●");
+                    AddText("•");
                     break;
 
                 case @"lquote":
@@ -415,6 +426,7 @@ namespace C1.WPF.RichTextBox.Documents
                         if (next != null && next.Value == @"shppict") // shapes, like pictures and group stamps
                             break;
                         SkipGroup();
+                        PopState();
                         break;
                     }
 
@@ -422,6 +434,7 @@ namespace C1.WPF.RichTextBox.Documents
                 case @"stylesheet":
                 case @"info":
                     SkipGroup();
+                    PopState();
                     break;
 
                 default:
@@ -856,13 +869,9 @@ namespace C1.WPF.RichTextBox.Documents
                 // not carry past its end; the style saved at group start is copied in its place.
                 var newRun = GetNewRun(false);
                 CopyStyle(newRun, oldRun);
-                var p = (C1Paragraph)oldRun.Parent;
-                // The saved run's parent is the saved paragraph itself, so this copy is skipped
-                // whenever the two are the same object.
-                if (p != state)
-                {
-                    CopyStyle(p, state);
-                }
+                // The paragraph style saved at group start goes back to the current paragraph.
+                var p = GetLastParagraph();
+                CopyStyle(p, state);
                 // Once the parser has left the group that held \fldrslt, every inline added after
                 // the hyperlink in its paragraph is moved into the hyperlink, so the result text
                 // becomes the link content; empty runs are dropped on the way.
@@ -911,20 +920,20 @@ namespace C1.WPF.RichTextBox.Documents
             for (var end = false; !end;)
             {
                 var rt = _parser.GetToken();
-                if (rt.Type == RtfTokenType.Eof || rt == null)
+                if (rt == null || rt.Type == RtfTokenType.Eof)
                 {
                     end = true;
                 }
                 // The group is over only when a group end takes the parser below the level where
                 // skipping began; ends of nested groups are passed over.
-                if (rt.Type == RtfTokenType.GroupEnd && _parser.Level < gl)
+                else if (rt.Type == RtfTokenType.GroupEnd && _parser.Level < gl)
                 {
                     end = true;
                 }
             }
 
             // correct the state stack (in case there were nested groups)
-            while (_stateStack.Count < si)
+            while (_stateStack.Count > si)
             {
                 PopState();
             }
@@ -1127,16 +1136,14 @@ namespace C1.WPF.RichTextBox.Documents
                 if (container.Width.IsAbsolute)
                 {
                     sb.Append(@"\picwgoal");
-                    // The width is written in pixels as stored, with no twip conversion, unlike
-                    // the fallback branch below.
-                    sb.Append((int)container.Width.Value);
+                    sb.Append((int)(container.Width.Value * 1440 / 96));
                 }
                 sb.Append(@"\pich");
                 sb.Append(data.PixelHeight);
                 if (container.Height.IsAbsolute)
                 {
                     sb.Append(@"\pichgoal");
-                    sb.Append((int)container.Height.Value);
+                    sb.Append((int)(container.Height.Value * 1440 / 96));
                 }
                 sb.Append(" ");
                 byte[] array = ImageAttach.GetStream(data);
@@ -1484,7 +1491,7 @@ namespace C1.WPF.RichTextBox.Documents
                 else
                 {
                     // escape unicode character
-                    sb.AppendFormat(@"\u{0}{1} ", (int)c, '?');
+                    sb.AppendFormat(@"\u{0}{1}", (int)c, '?');
                 }
             }
         }

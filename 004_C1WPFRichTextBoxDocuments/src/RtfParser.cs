@@ -101,7 +101,13 @@ namespace C1.WPF.RichTextBox.Documents
                     level--;
                     return new RtfToken(RtfTokenType.GroupEnd);
                 case '\\':
-                    if (_pos + 1 < _rtf.Length && !IsLiteral(_rtf[_pos + 1]))
+                    if (_pos + 1 >= _rtf.Length)
+                    {
+                        // a lone backslash at the end
+                        _pos++;
+                        return new RtfToken(RtfTokenType.Eof);
+                    }
+                    if (!IsLiteral(_rtf[_pos + 1]))
                     {
                         return ReadControl();
                     }
@@ -115,7 +121,8 @@ namespace C1.WPF.RichTextBox.Documents
             return c == '\\' || c == '{' || c == '}';
         }
 
-        // text runs up to the next group or control; \\ \{ \} join it as plain characters
+        // text runs up to the next group or control; \\ \{ \} join it as plain characters, so a
+        // Text token is never empty
         RtfToken ReadText()
         {
             var sb = new StringBuilder();
@@ -128,13 +135,7 @@ namespace C1.WPF.RichTextBox.Documents
                 }
                 if (c == '\\')
                 {
-                    if (_pos + 1 >= _rtf.Length)
-                    {
-                        // a lone backslash at the end
-                        _pos++;
-                        break;
-                    }
-                    if (!IsLiteral(_rtf[_pos + 1]))
+                    if (_pos + 1 >= _rtf.Length || !IsLiteral(_rtf[_pos + 1]))
                     {
                         break;
                     }
