@@ -287,11 +287,21 @@ namespace C1.WPF.RichTextBox.Documents
 
         #region parts
 
-        /// <summary>The range split at table cell bounds: one range per cell it touches, and per stretch outside tables.</summary>
+        /// <summary>
+        /// The range split into the pieces that are edited apart: within one table, one range per
+        /// selected cell (the rectangle from the cell at the start to the cell at the end); else
+        /// one per cell it touches and per stretch outside tables.
+        /// </summary>
         public IEnumerable<C1TextRange> EditRanges
         {
             get
             {
+                var sel = Selected();
+                if (sel != null)
+                {
+                    var cells = sel.Cells;
+                    return cells.Count == 1 ? new[] { this } : cells.Select(c => c.ContentRange).ToList();
+                }
                 var pieces = Pieces(new TextMap(Document));
                 var groups = new List<List<Piece>>();
                 foreach (var piece in pieces)
@@ -333,8 +343,8 @@ namespace C1.WPF.RichTextBox.Documents
         /// <summary>The lists that hold paragraphs of the range.</summary>
         public IEnumerable<C1List> Lists => Paragraphs.Select(p => TextMap.Ancestor<C1List>(p)).Where(l => l != null).Distinct().ToList();
 
-        /// <summary>The table cells that hold paragraphs of the range.</summary>
-        public IEnumerable<C1TableCell> Cells => Paragraphs.Select(p => TextMap.Ancestor<C1TableCell>(p)).Where(c => c != null).Distinct().ToList();
+        /// <summary>The table cells the range selects (see <see cref="EditRanges"/>), or that hold its paragraphs.</summary>
+        public IEnumerable<C1TableCell> Cells => Selected()?.Cells ?? Paragraphs.Select(p => TextMap.Ancestor<C1TableCell>(p)).Where(c => c != null).Distinct().ToList();
 
         /// <summary>The table at the range's start, or null outside tables.</summary>
         public C1Table Table => TextMap.Ancestor<C1Table>(Paragraphs.FirstOrDefault());
