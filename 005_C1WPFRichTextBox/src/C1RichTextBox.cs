@@ -375,6 +375,13 @@ namespace C1.WPF.RichTextBox
             return arrangeBounds;
         }
 
+        // Focus given to the box (the tools refocus it after each action) goes on to the view.
+        protected override void OnGotKeyboardFocus(KeyboardFocusChangedEventArgs e)
+        {
+            base.OnGotKeyboardFocus(e);
+            if (e.NewFocus == this) _view.Focus();
+        }
+
         // The view opens the box's context menu, not the default one of a WPF text box.
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {

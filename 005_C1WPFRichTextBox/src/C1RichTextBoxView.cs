@@ -152,8 +152,10 @@ namespace C1.WPF.RichTextBox
             // The model's line height is a multiple of single spacing, about 1.15 times the font size.
             if (p.LineHeight > 0 && p.LineHeight != 1) view.LineHeight = p.LineHeight * p.FontSize * 1.15 * _zoom;
             _lineStarts[view] = _pos;
+            int pieces = _pieces.Count;
             AddInlines(view.Inlines, p.Inlines, view);
-            if (view.Inlines.Count == 0)
+            // A line with no run gets an empty one, so that its offset has a place in the view.
+            if (_pieces.Count == pieces)
             {
                 var empty = new Run();
                 view.Inlines.Add(empty);
