@@ -241,7 +241,9 @@ namespace C1.WPF.RichTextBox.Documents
         // Reports a change of this element or its content to the document it belongs to.
         internal void OnChanged(IUndoAction action)
         {
-            Document?.OnContentChanged(action);
+            var doc = Document;
+            if (doc != null) doc.OnContentChanged(action);
+            else DocumentHistory.Active?.Record(action);
         }
 
         // Copies the local values of another element; with overwrite false, only those this

@@ -19,10 +19,13 @@ namespace C1.WPF.RichTextBox.Documents
         /// <summary>Inserts an inline here, splitting the run (and span) that holds the position.</summary>
         public void InsertInline(C1Inline inline)
         {
-            var map = new TextMap(Document);
-            var line = C1TextRange.LineAt(Document, ref map, TextOffset);
-            var inlines = line.Paragraph.Inlines;
-            inlines.Insert(TextMap.Split(inlines, TextOffset - line.Start), inline);
+            using (new DocumentHistoryGroup(Document.History))
+            {
+                var map = new TextMap(Document);
+                var line = C1TextRange.LineAt(Document, ref map, TextOffset);
+                var inlines = line.Paragraph.Inlines;
+                inlines.Insert(TextMap.Split(inlines, TextOffset - line.Start), inline);
+            }
         }
 
         public override string ToString() => TextOffset.ToString();

@@ -190,15 +190,21 @@ namespace C1.WPF.RichTextBox.Documents
         /// <summary>Inserts as many rows as the selection spans above it.</summary>
         public void InsertRowsAbove()
         {
-            var sel = Selected();
-            if (sel != null) InsertRows(sel, sel.Row0, sel.Row1 - sel.Row0 + 1, true);
+            using (Edit())
+            {
+                var sel = Selected();
+                if (sel != null) InsertRows(sel, sel.Row0, sel.Row1 - sel.Row0 + 1, true);
+            }
         }
 
         /// <summary>Inserts as many rows as the selection spans below it.</summary>
         public void InsertRowsBelow()
         {
-            var sel = Selected();
-            if (sel != null) InsertRows(sel, sel.Row1, sel.Row1 - sel.Row0 + 1, false);
+            using (Edit())
+            {
+                var sel = Selected();
+                if (sel != null) InsertRows(sel, sel.Row1, sel.Row1 - sel.Row0 + 1, false);
+            }
         }
 
         // Inserts rows next to a reference row; a merged cell that crosses the new rows grows instead.
@@ -237,15 +243,21 @@ namespace C1.WPF.RichTextBox.Documents
         /// <summary>Inserts as many columns as the selection spans left of it.</summary>
         public void InsertColumnsLeft()
         {
-            var sel = Selected();
-            if (sel != null) InsertColumns(sel, sel.Column0, sel.Column1 - sel.Column0 + 1, true);
+            using (Edit())
+            {
+                var sel = Selected();
+                if (sel != null) InsertColumns(sel, sel.Column0, sel.Column1 - sel.Column0 + 1, true);
+            }
         }
 
         /// <summary>Inserts as many columns as the selection spans right of it.</summary>
         public void InsertColumnsRight()
         {
-            var sel = Selected();
-            if (sel != null) InsertColumns(sel, sel.Column1, sel.Column1 - sel.Column0 + 1, false);
+            using (Edit())
+            {
+                var sel = Selected();
+                if (sel != null) InsertColumns(sel, sel.Column1, sel.Column1 - sel.Column0 + 1, false);
+            }
         }
 
         // Inserts columns next to a reference column; a merged cell that crosses them grows instead.
@@ -282,17 +294,23 @@ namespace C1.WPF.RichTextBox.Documents
         /// </summary>
         public void DeleteCells()
         {
-            var sel = Selected();
-            if (sel == null) return;
-            if (sel.AllColumns) DeleteRows(sel);
-            else if (sel.AllRows) DeleteColumns(sel);
-            else foreach (var cell in sel.Cells) cell.Remove();
+            using (Edit())
+            {
+                var sel = Selected();
+                if (sel == null) return;
+                if (sel.AllColumns) DeleteRows(sel);
+                else if (sel.AllRows) DeleteColumns(sel);
+                else foreach (var cell in sel.Cells) cell.Remove();
+            }
         }
 
         public void DeleteColumns()
         {
-            var sel = Selected();
-            if (sel != null) DeleteColumns(sel);
+            using (Edit())
+            {
+                var sel = Selected();
+                if (sel != null) DeleteColumns(sel);
+            }
         }
 
         private void DeleteColumns(CellSelection sel)
@@ -316,8 +334,11 @@ namespace C1.WPF.RichTextBox.Documents
 
         public void DeleteRows()
         {
-            var sel = Selected();
-            if (sel != null) DeleteRows(sel);
+            using (Edit())
+            {
+                var sel = Selected();
+                if (sel != null) DeleteRows(sel);
+            }
         }
 
         private void DeleteRows(CellSelection sel)
@@ -348,8 +369,11 @@ namespace C1.WPF.RichTextBox.Documents
 
         public void DeleteTable()
         {
-            var table = Table;
-            if (table != null) DeleteTable(table);
+            using (Edit())
+            {
+                var table = Table;
+                if (table != null) DeleteTable(table);
+            }
         }
 
         // Removes a table; a parent left empty gets an empty paragraph.
@@ -371,24 +395,27 @@ namespace C1.WPF.RichTextBox.Documents
         /// <summary>Inserts a table of empty cells at the range's start and returns it.</summary>
         public C1Table InsertTable(int rows, int columns)
         {
-            var map = new TextMap(Document);
-            var line = LineAt(Document, ref map, _start);
-            var p = line.Paragraph;
-            int k = Math.Min(_start, line.End) - line.Start;
-            var table = new C1Table();
-            for (int c = 0; c < columns; c++) table.Columns.Add(new C1TableColumn());
-            for (int r = 0; r < rows; r++)
+            using (Edit())
             {
-                var row = new C1TableRow();
-                for (int c = 0; c < columns; c++) row.Cells.Add(NewCell(null));
-                table.Rows.Add(row);
+                var map = new TextMap(Document);
+                var line = LineAt(Document, ref map, _start);
+                var p = line.Paragraph;
+                int k = Math.Min(_start, line.End) - line.Start;
+                var table = new C1Table();
+                for (int c = 0; c < columns; c++) table.Columns.Add(new C1TableColumn());
+                for (int r = 0; r < rows; r++)
+                {
+                    var row = new C1TableRow();
+                    for (int c = 0; c < columns; c++) row.Cells.Add(NewCell(null));
+                    table.Rows.Add(row);
+                }
+                // The table goes before the paragraph when the position is at its start, else after
+                // the paragraph's first part.
+                var before = k == 0 ? p : SplitParagraph(p, k);
+                var blocks = before.Parent.Children;
+                blocks.Insert(blocks.IndexOf(before), table);
+                return table;
             }
-            // The table goes before the paragraph when the position is at its start, else after
-            // the paragraph's first part.
-            var before = k == 0 ? p : SplitParagraph(p, k);
-            var blocks = before.Parent.Children;
-            blocks.Insert(blocks.IndexOf(before), table);
-            return table;
         }
 
         #endregion
@@ -398,45 +425,51 @@ namespace C1.WPF.RichTextBox.Documents
         /// <summary>Merges the selected cells into the top left one and returns it, or null when fewer than two are selected.</summary>
         public C1TableCell MergeCells()
         {
-            var sel = Selected();
-            var cells = sel?.Cells;
-            if (cells == null || cells.Count < 2) return null;
-            var target = cells[0];
-            foreach (var cell in cells.Skip(1))
+            using (Edit())
             {
-                cell.Remove();
-                // A cell that holds only an empty paragraph adds nothing.
-                if (cell.Blocks.Count == 1 && cell.Blocks[0] is C1Paragraph p && TextMap.Length_(p.Inlines) == 0) continue;
-                while (cell.Blocks.Count > 0)
+                var sel = Selected();
+                var cells = sel?.Cells;
+                if (cells == null || cells.Count < 2) return null;
+                var target = cells[0];
+                foreach (var cell in cells.Skip(1))
                 {
-                    var block = cell.Blocks[0];
-                    cell.Blocks.RemoveAt(0);
-                    target.Blocks.Add(block);
+                    cell.Remove();
+                    // A cell that holds only an empty paragraph adds nothing.
+                    if (cell.Blocks.Count == 1 && cell.Blocks[0] is C1Paragraph p && TextMap.Length_(p.Inlines) == 0) continue;
+                    while (cell.Blocks.Count > 0)
+                    {
+                        var block = cell.Blocks[0];
+                        cell.Blocks.RemoveAt(0);
+                        target.Blocks.Add(block);
+                    }
                 }
+                target.ColumnSpan = sel.Column1 - sel.Column0 + 1;
+                target.RowSpan = sel.Row1 - sel.Row0 + 1;
+                return target;
             }
-            target.ColumnSpan = sel.Column1 - sel.Column0 + 1;
-            target.RowSpan = sel.Row1 - sel.Row0 + 1;
-            return target;
         }
 
         /// <summary>Splits each selected merged cell back into single cells.</summary>
         public void UnmergeCell()
         {
-            var sel = Selected();
-            if (sel == null) return;
-            var table = sel.Grid.Table;
-            foreach (var cell in sel.Cells.Where(c => c.ColumnSpan > 1 || c.RowSpan > 1).ToList())
+            using (Edit())
             {
-                var grid = new Grid(table);
-                int row = grid.Row[cell], column = grid.Column[cell];
-                int rowSpan = Math.Max(1, cell.RowSpan), columnSpan = Math.Max(1, cell.ColumnSpan);
-                cell.RowSpan = 1;
-                cell.ColumnSpan = 1;
-                for (int r = row; r < row + rowSpan && r < grid.RowCount; r++)
+                var sel = Selected();
+                if (sel == null) return;
+                var table = sel.Grid.Table;
+                foreach (var cell in sel.Cells.Where(c => c.ColumnSpan > 1 || c.RowSpan > 1).ToList())
                 {
-                    var cells = grid.Table.Rows[r].Cells;
-                    int index = r == row ? cells.IndexOf(cell) + 1 : grid.InsertIndex(r, column);
-                    for (int i = r == row ? 1 : 0; i < columnSpan; i++) cells.Insert(index++, NewCell(cell));
+                    var grid = new Grid(table);
+                    int row = grid.Row[cell], column = grid.Column[cell];
+                    int rowSpan = Math.Max(1, cell.RowSpan), columnSpan = Math.Max(1, cell.ColumnSpan);
+                    cell.RowSpan = 1;
+                    cell.ColumnSpan = 1;
+                    for (int r = row; r < row + rowSpan && r < grid.RowCount; r++)
+                    {
+                        var cells = grid.Table.Rows[r].Cells;
+                        int index = r == row ? cells.IndexOf(cell) + 1 : grid.InsertIndex(r, column);
+                        for (int i = r == row ? 1 : 0; i < columnSpan; i++) cells.Insert(index++, NewCell(cell));
+                    }
                 }
             }
         }
@@ -530,24 +563,27 @@ namespace C1.WPF.RichTextBox.Documents
         /// </summary>
         public void SetBorders(C1BorderFlags flags, Brush brush, double thickness)
         {
-            foreach (var box in BorderBoxes(out var bounds))
+            using (Edit())
             {
-                var r = box.Value;
-                bool left = r.X == bounds.X, top = r.Y == bounds.Y;
-                bool right = r.X + r.Width == bounds.X + bounds.Width, bottom = r.Y + r.Height == bounds.Y + bounds.Height;
-                var t = box.Key.BorderThickness;
-                if (Has(flags, left ? C1BorderFlags.Left : C1BorderFlags.Vertical))
+                foreach (var box in BorderBoxes(out var bounds))
                 {
-                    if (left || thickness == 0) t.Left = thickness;
+                    var r = box.Value;
+                    bool left = r.X == bounds.X, top = r.Y == bounds.Y;
+                    bool right = r.X + r.Width == bounds.X + bounds.Width, bottom = r.Y + r.Height == bounds.Y + bounds.Height;
+                    var t = box.Key.BorderThickness;
+                    if (Has(flags, left ? C1BorderFlags.Left : C1BorderFlags.Vertical))
+                    {
+                        if (left || thickness == 0) t.Left = thickness;
+                    }
+                    if (Has(flags, top ? C1BorderFlags.Top : C1BorderFlags.Horizontal))
+                    {
+                        if (top || thickness == 0) t.Top = thickness;
+                    }
+                    if (Has(flags, right ? C1BorderFlags.Right : C1BorderFlags.Vertical)) t.Right = thickness;
+                    if (Has(flags, bottom ? C1BorderFlags.Bottom : C1BorderFlags.Horizontal)) t.Bottom = thickness;
+                    box.Key.BorderThickness = t;
+                    if (thickness > 0 && brush != null) box.Key.BorderBrush = brush;
                 }
-                if (Has(flags, top ? C1BorderFlags.Top : C1BorderFlags.Horizontal))
-                {
-                    if (top || thickness == 0) t.Top = thickness;
-                }
-                if (Has(flags, right ? C1BorderFlags.Right : C1BorderFlags.Vertical)) t.Right = thickness;
-                if (Has(flags, bottom ? C1BorderFlags.Bottom : C1BorderFlags.Horizontal)) t.Bottom = thickness;
-                box.Key.BorderThickness = t;
-                if (thickness > 0 && brush != null) box.Key.BorderBrush = brush;
             }
         }
 

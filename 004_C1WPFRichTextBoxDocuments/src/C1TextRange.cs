@@ -41,23 +41,26 @@ namespace C1.WPF.RichTextBox.Documents
             }
             set
             {
-                Delete();
-                var lines = C1Document.SplitLines(value ?? string.Empty);
-                var map = new TextMap(Document);
-                var line = LineAt(Document, ref map, _start);
-                var p = line.Paragraph;
-                var k = _start - line.Start;
-                for (int i = 0; i < lines.Count; i++)
+                using (Edit())
                 {
-                    if (i > 0)
+                    Delete();
+                    var lines = C1Document.SplitLines(value ?? string.Empty);
+                    var map = new TextMap(Document);
+                    var line = LineAt(Document, ref map, _start);
+                    var p = line.Paragraph;
+                    var k = _start - line.Start;
+                    for (int i = 0; i < lines.Count; i++)
                     {
-                        p = SplitParagraph(p, k);
-                        k = 0;
+                        if (i > 0)
+                        {
+                            p = SplitParagraph(p, k);
+                            k = 0;
+                        }
+                        InsertText(p, k, lines[i]);
+                        k += lines[i].Length;
                     }
-                    InsertText(p, k, lines[i]);
-                    k += lines[i].Length;
+                    _end = _start + lines.Sum(l => l.Length) + lines.Count - 1;
                 }
-                _end = _start + lines.Sum(l => l.Length) + lines.Count - 1;
             }
         }
 
@@ -107,6 +110,10 @@ namespace C1.WPF.RichTextBox.Documents
 
         private bool IsEmpty => _start == _end;
 
+        // Makes a compound edit one undo step, recorded with the pieces it builds before
+        // inserting them.
+        private DocumentHistoryGroup Edit() => new DocumentHistoryGroup(Document.History);
+
         #endregion
 
         #region editing
@@ -114,60 +121,66 @@ namespace C1.WPF.RichTextBox.Documents
         /// <summary>Splits the runs at the range's ends, so that each run is wholly in or out of it.</summary>
         public void TrimRuns()
         {
-            foreach (var piece in Pieces(new TextMap(Document)))
+            using (Edit())
             {
-                TextMap.SplitRuns(piece.Paragraph.Inlines, piece.To);
-                TextMap.SplitRuns(piece.Paragraph.Inlines, piece.From);
+                foreach (var piece in Pieces(new TextMap(Document)))
+                {
+                    TextMap.SplitRuns(piece.Paragraph.Inlines, piece.To);
+                    TextMap.SplitRuns(piece.Paragraph.Inlines, piece.From);
+                }
             }
         }
 
         /// <summary>Removes the range's content; paragraphs it joins are merged, unless they are in different table cells.</summary>
         public void Delete()
         {
-            var map = new TextMap(Document);
-            Bounds(map, out var s, out var e);
-            _start = _end = s;
-            if (s == e) return;
-            var lines = map.LinesIn(s, e);
-            var first = lines[0];
-            var last = lines[lines.Count - 1];
-            DeleteInline(first.Paragraph, s - first.Start, Math.Min(e, first.End) - first.Start);
-            if (lines.Count == 1) return;
-            DeleteInline(last.Paragraph, 0, Math.Min(e, last.End) - last.Start);
+            using (Edit())
+            {
+                var map = new TextMap(Document);
+                Bounds(map, out var s, out var e);
+                _start = _end = s;
+                if (s == e) return;
+                var lines = map.LinesIn(s, e);
+                var first = lines[0];
+                var last = lines[lines.Count - 1];
+                DeleteInline(first.Paragraph, s - first.Start, Math.Min(e, first.End) - first.Start);
+                if (lines.Count == 1) return;
+                DeleteInline(last.Paragraph, 0, Math.Min(e, last.End) - last.Start);
 
-            var removedTables = new HashSet<C1Table>();
-            for (int i = 1; i < lines.Count - 1; i++)
-            {
-                var p = lines[i].Paragraph;
-                // A table wholly inside the range goes; elsewhere a cell keeps an empty paragraph.
-                C1Table whole = null;
-                for (var t = TextMap.Ancestor<C1Table>(p); t != null; t = TextMap.Ancestor<C1Table>(t))
+                var removedTables = new HashSet<C1Table>();
+                for (int i = 1; i < lines.Count - 1; i++)
                 {
-                    map.GetSpan(t, out var ts, out var te);
-                    if (ts >= s && te <= e && !TextMap.IsInside(first.Paragraph, t) && !TextMap.IsInside(last.Paragraph, t)) whole = t;
+                    var p = lines[i].Paragraph;
+                    // A table wholly inside the range goes; elsewhere a cell keeps an empty paragraph.
+                    C1Table whole = null;
+                    for (var t = TextMap.Ancestor<C1Table>(p); t != null; t = TextMap.Ancestor<C1Table>(t))
+                    {
+                        map.GetSpan(t, out var ts, out var te);
+                        if (ts >= s && te <= e && !TextMap.IsInside(first.Paragraph, t) && !TextMap.IsInside(last.Paragraph, t)) whole = t;
+                    }
+                    if (whole != null)
+                    {
+                        if (removedTables.Add(whole)) RemoveBlock(whole);
+                    }
+                    else if (!removedTables.Any(t => TextMap.IsInside(p, t)))
+                    {
+                        RemoveParagraph(p);
+                    }
                 }
-                if (whole != null)
+                if (TextMap.Ancestor<C1TableCell>(first.Paragraph) == TextMap.Ancestor<C1TableCell>(last.Paragraph))
                 {
-                    if (removedTables.Add(whole)) RemoveBlock(whole);
+                    var target = first.Paragraph.Inlines;
+                    var source = last.Paragraph.Inlines;
+                    var keep = target.Count == 1 && TextMap.Length_(target[0]) == 0 && source.Count > 0;
+                    if (keep) target.RemoveAt(0);
+                    while (source.Count > 0)
+                    {
+                        var inline = source[0];
+                        source.RemoveAt(0);
+                        target.Add(inline);
+                    }
+                    RemoveParagraph(last.Paragraph);
                 }
-                else if (!removedTables.Any(t => TextMap.IsInside(p, t)))
-                {
-                    RemoveParagraph(p);
-                }
-            }
-            if (TextMap.Ancestor<C1TableCell>(first.Paragraph) == TextMap.Ancestor<C1TableCell>(last.Paragraph))
-            {
-                var target = first.Paragraph.Inlines;
-                var source = last.Paragraph.Inlines;
-                var keep = target.Count == 1 && TextMap.Length_(target[0]) == 0 && source.Count > 0;
-                if (keep) target.RemoveAt(0);
-                while (source.Count > 0)
-                {
-                    var inline = source[0];
-                    source.RemoveAt(0);
-                    target.Add(inline);
-                }
-                RemoveParagraph(last.Paragraph);
             }
         }
 
@@ -431,14 +444,20 @@ namespace C1.WPF.RichTextBox.Documents
 
         private void SetInline(C1StyleProperty property, object value)
         {
-            foreach (var e in InlinesToSet()) e.SetValue(property, value);
+            using (Edit())
+            {
+                foreach (var e in InlinesToSet()) e.SetValue(property, value);
+            }
         }
 
         private object GetBlock(C1StyleProperty property) => Common(Paragraphs, property);
 
         private void SetBlock(C1StyleProperty property, object value)
         {
-            foreach (var p in Paragraphs.ToList()) p.SetValue(property, value);
+            using (Edit())
+            {
+                foreach (var p in Paragraphs.ToList()) p.SetValue(property, value);
+            }
         }
 
         #endregion
@@ -534,22 +553,25 @@ namespace C1.WPF.RichTextBox.Documents
         // Maps each character of the range's runs, given the character before it in its paragraph.
         private void ChangeCase(Func<char, char, char> map)
         {
-            TrimRuns();
-            foreach (var piece in Pieces(new TextMap(Document)))
+            using (Edit())
             {
-                var sb = new StringBuilder();
-                TextMap.AppendText(sb, piece.Paragraph.Inlines);
-                var text = sb.ToString();
-                foreach (var leaf in TextMap.Leaves(piece.Paragraph.Inlines))
+                TrimRuns();
+                foreach (var piece in Pieces(new TextMap(Document)))
                 {
-                    if (!(leaf.Key is C1Run run) || leaf.Value < piece.From || leaf.Value + run.Text.Length > piece.To) continue;
-                    var chars = run.Text.ToCharArray();
-                    for (int i = 0; i < chars.Length; i++)
+                    var sb = new StringBuilder();
+                    TextMap.AppendText(sb, piece.Paragraph.Inlines);
+                    var text = sb.ToString();
+                    foreach (var leaf in TextMap.Leaves(piece.Paragraph.Inlines))
                     {
-                        var at = leaf.Value + i;
-                        chars[i] = map(chars[i], at > 0 ? text[at - 1] : ' ');
+                        if (!(leaf.Key is C1Run run) || leaf.Value < piece.From || leaf.Value + run.Text.Length > piece.To) continue;
+                        var chars = run.Text.ToCharArray();
+                        for (int i = 0; i < chars.Length; i++)
+                        {
+                            var at = leaf.Value + i;
+                            chars[i] = map(chars[i], at > 0 ? text[at - 1] : ' ');
+                        }
+                        run.Text = new string(chars);
                     }
-                    run.Text = new string(chars);
                 }
             }
         }
@@ -561,43 +583,49 @@ namespace C1.WPF.RichTextBox.Documents
         /// <summary>Makes the range's content in each paragraph a hyperlink to the uri, replacing links there.</summary>
         public void MakeHyperlink(Uri uri)
         {
-            RemoveHyperlinks();
-            foreach (var piece in Pieces(new TextMap(Document)))
+            using (Edit())
             {
-                if (piece.From >= piece.To) continue;
-                var inlines = piece.Paragraph.Inlines;
-                int i = TextMap.Split(inlines, piece.From);
-                int j = TextMap.Split(inlines, piece.To);
-                var link = new C1Hyperlink { NavigateUri = uri };
-                for (; j > i; j--)
+                RemoveHyperlinks();
+                foreach (var piece in Pieces(new TextMap(Document)))
                 {
-                    var inline = inlines[i];
-                    inlines.RemoveAt(i);
-                    link.Inlines.Add(inline);
+                    if (piece.From >= piece.To) continue;
+                    var inlines = piece.Paragraph.Inlines;
+                    int i = TextMap.Split(inlines, piece.From);
+                    int j = TextMap.Split(inlines, piece.To);
+                    var link = new C1Hyperlink { NavigateUri = uri };
+                    for (; j > i; j--)
+                    {
+                        var inline = inlines[i];
+                        inlines.RemoveAt(i);
+                        link.Inlines.Add(inline);
+                    }
+                    inlines.Insert(i, link);
                 }
-                inlines.Insert(i, link);
             }
         }
 
         /// <summary>Turns the hyperlinks in the range (or, for an empty range, the one around it) back into plain content.</summary>
         public void RemoveHyperlinks()
         {
-            foreach (var piece in Pieces(new TextMap(Document)))
+            using (Edit())
             {
-                var inlines = piece.Paragraph.Inlines;
-                int i, j;
-                if (piece.From == piece.To)
+                foreach (var piece in Pieces(new TextMap(Document)))
                 {
-                    var leaf = TextMap.Leaves(inlines).LastOrDefault(x => x.Value < piece.From && x.Value + TextMap.Length_(x.Key) >= piece.From).Key;
-                    var link = leaf == null ? null : leaf as C1Hyperlink ?? TextMap.Ancestor<C1Hyperlink>(leaf);
-                    if (link != null) Unwrap(link);
-                    continue;
+                    var inlines = piece.Paragraph.Inlines;
+                    int i, j;
+                    if (piece.From == piece.To)
+                    {
+                        var leaf = TextMap.Leaves(inlines).LastOrDefault(x => x.Value < piece.From && x.Value + TextMap.Length_(x.Key) >= piece.From).Key;
+                        var link = leaf == null ? null : leaf as C1Hyperlink ?? TextMap.Ancestor<C1Hyperlink>(leaf);
+                        if (link != null) Unwrap(link);
+                        continue;
+                    }
+                    i = TextMap.Split(inlines, piece.From);
+                    j = TextMap.Split(inlines, piece.To);
+                    var found = new List<C1Hyperlink>();
+                    foreach (var inline in inlines.Skip(i).Take(j - i)) FindLinks(inline, found);
+                    foreach (var link in found) Unwrap(link);
                 }
-                i = TextMap.Split(inlines, piece.From);
-                j = TextMap.Split(inlines, piece.To);
-                var found = new List<C1Hyperlink>();
-                foreach (var inline in inlines.Skip(i).Take(j - i)) FindLinks(inline, found);
-                foreach (var link in found) Unwrap(link);
             }
         }
 
@@ -628,65 +656,71 @@ namespace C1.WPF.RichTextBox.Documents
         /// </summary>
         public void MakeList(TextMarkerStyle style)
         {
-            var paragraphs = Paragraphs.ToList();
-            C1List current = null;
-            foreach (var p in paragraphs)
+            using (Edit())
             {
-                if (p.Parent is C1ListItem item && item.Parent is C1List existing)
+                var paragraphs = Paragraphs.ToList();
+                C1List current = null;
+                foreach (var p in paragraphs)
                 {
-                    existing.MarkerStyle = style;
-                    current = null;
-                    continue;
+                    if (p.Parent is C1ListItem item && item.Parent is C1List existing)
+                    {
+                        existing.MarkerStyle = style;
+                        current = null;
+                        continue;
+                    }
+                    var blocks = p.Parent.Children;
+                    int index = blocks.IndexOf(p);
+                    // A paragraph that directly follows the list just made joins it.
+                    if (current == null || current.Parent != p.Parent || blocks.IndexOf(current) != index - 1)
+                    {
+                        current = new C1List { MarkerStyle = style };
+                        p.Remove();
+                        blocks.Insert(index, current);
+                    }
+                    else
+                    {
+                        p.Remove();
+                    }
+                    var newItem = new C1ListItem();
+                    newItem.Blocks.Add(p);
+                    current.ListItems.Add(newItem);
                 }
-                var blocks = p.Parent.Children;
-                int index = blocks.IndexOf(p);
-                // A paragraph that directly follows the list just made joins it.
-                if (current == null || current.Parent != p.Parent || blocks.IndexOf(current) != index - 1)
-                {
-                    current = new C1List { MarkerStyle = style };
-                    p.Remove();
-                    blocks.Insert(index, current);
-                }
-                else
-                {
-                    p.Remove();
-                }
-                var newItem = new C1ListItem();
-                newItem.Blocks.Add(p);
-                current.ListItems.Add(newItem);
             }
         }
 
         /// <summary>Takes the range's paragraphs out of their lists, splitting a list where needed.</summary>
         public void UndoList()
         {
-            foreach (var p in Paragraphs.ToList())
+            using (Edit())
             {
-                if (!(p.Parent is C1ListItem item) || !(item.Parent is C1List list)) continue;
-                var blocks = list.Parent.Children;
-                int at = blocks.IndexOf(list) + 1;
-                int index = list.ListItems.IndexOf(item);
-                // Items after this one move to a new list after it.
-                if (index < list.ListItems.Count - 1)
+                foreach (var p in Paragraphs.ToList())
                 {
-                    var rest = new C1List();
-                    rest.CopyStyleFrom(list);
-                    while (list.ListItems.Count > index + 1)
+                    if (!(p.Parent is C1ListItem item) || !(item.Parent is C1List list)) continue;
+                    var blocks = list.Parent.Children;
+                    int at = blocks.IndexOf(list) + 1;
+                    int index = list.ListItems.IndexOf(item);
+                    // Items after this one move to a new list after it.
+                    if (index < list.ListItems.Count - 1)
                     {
-                        var moved = list.ListItems[index + 1];
-                        list.ListItems.RemoveAt(index + 1);
-                        rest.ListItems.Add(moved);
+                        var rest = new C1List();
+                        rest.CopyStyleFrom(list);
+                        while (list.ListItems.Count > index + 1)
+                        {
+                            var moved = list.ListItems[index + 1];
+                            list.ListItems.RemoveAt(index + 1);
+                            rest.ListItems.Add(moved);
+                        }
+                        blocks.Insert(at, rest);
                     }
-                    blocks.Insert(at, rest);
+                    list.ListItems.RemoveAt(index);
+                    while (item.Blocks.Count > 0)
+                    {
+                        var block = item.Blocks[0];
+                        item.Blocks.RemoveAt(0);
+                        blocks.Insert(at++, block);
+                    }
+                    if (list.ListItems.Count == 0) list.Remove();
                 }
-                list.ListItems.RemoveAt(index);
-                while (item.Blocks.Count > 0)
-                {
-                    var block = item.Blocks[0];
-                    item.Blocks.RemoveAt(0);
-                    blocks.Insert(at++, block);
-                }
-                if (list.ListItems.Count == 0) list.Remove();
             }
         }
 

@@ -22,6 +22,15 @@ namespace C1.WPF.RichTextBox.Documents
         private List<IUndoAction> _group;
         private int _groupDepth;
         private bool _replaying;
+        private DocumentHistory _outer;
+
+        // The history whose group is open: it also records the changes of elements that belong
+        // to no document yet (or any more), such as a paragraph being built before it is
+        // inserted, so that undo and redo find them as they were.
+        [ThreadStatic]
+        private static DocumentHistory _active;
+
+        internal static DocumentHistory Active => _active;
 
         public DocumentHistory(C1Document document)
         {
@@ -102,7 +111,10 @@ namespace C1.WPF.RichTextBox.Documents
 
         internal void OpenGroup()
         {
-            if (_groupDepth++ == 0) _group = new List<IUndoAction>();
+            if (_groupDepth++ > 0) return;
+            _group = new List<IUndoAction>();
+            _outer = _active;
+            _active = this;
         }
 
         internal void CloseGroup()
@@ -110,6 +122,8 @@ namespace C1.WPF.RichTextBox.Documents
             if (_groupDepth == 0 || --_groupDepth > 0) return;
             var step = _group;
             _group = null;
+            _active = _outer;
+            _outer = null;
             if (step.Count > 0) Commit(step);
         }
     }

@@ -184,6 +184,21 @@ namespace FreeDocumentViewer.Tests
             Assert.False(history.CanRedo);
         }
 
+        [Fact]
+        public void UndoAndRedoOfARangeEditKeepTheMovedContent()
+        {
+            var doc = Doc(Para("see here now"));
+            var history = new DocumentHistory(doc);
+            new C1TextRange(doc, 4, 4).MakeHyperlink(new Uri("http://example.com/"));
+            history.Undo();
+            var p = (C1Paragraph)doc.Blocks[0];
+            Assert.Empty(p.Inlines.OfType<C1Hyperlink>());
+            Assert.Equal("see here now", doc.Text);
+            history.Redo();
+            Assert.Equal("here", new C1TextRange(doc, 4, 4).Text);
+            Assert.Equal("here", ((C1Run)Assert.Single(p.Inlines.OfType<C1Hyperlink>()).Inlines[0]).Text);
+        }
+
         private static C1Document TableDoc(out C1Table table)
         {
             var doc = Doc(Para("x"));
