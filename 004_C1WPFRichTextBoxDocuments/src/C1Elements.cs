@@ -159,6 +159,8 @@ namespace C1.WPF.RichTextBox.Documents
 
         internal override IList Children => Rows;
 
+        internal override IList CollectionOf(C1TextElement child) => child is C1TableColumn ? (IList)Columns : Rows;
+
         public C1Length Width
         {
             get { return (C1Length)GetValue(WidthProperty); }

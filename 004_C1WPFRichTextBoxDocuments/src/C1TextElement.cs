@@ -129,6 +129,9 @@ namespace C1.WPF.RichTextBox.Documents
         // The collection that holds this element's children, if it has any.
         internal virtual IList Children => null;
 
+        // The collection that holds the given child.
+        internal virtual IList CollectionOf(C1TextElement child) => Children;
+
         public IEnumerator GetEnumerator() => (Children ?? Array.Empty<object>()).GetEnumerator();
 
         /// <summary>Gets the effective value of a property: local, inherited, or the default.</summary>
@@ -235,7 +238,7 @@ namespace C1.WPF.RichTextBox.Documents
         /// <summary>Detaches this element from its parent.</summary>
         public void Remove()
         {
-            Parent?.Children?.Remove(this);
+            Parent?.CollectionOf(this)?.Remove(this);
         }
 
         // Reports a change of this element or its content to the document it belongs to.

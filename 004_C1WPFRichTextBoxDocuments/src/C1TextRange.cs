@@ -278,7 +278,7 @@ namespace C1.WPF.RichTextBox.Documents
             if (inlines.Count == 0)
             {
                 var run = new C1Run();
-                run.CopyStyleFrom(TextMap.Leaves(next.Inlines)[0].Key);
+                run.CopyStyleFrom(TextMap.Leaves(next.Inlines).Select(x => x.Key).FirstOrDefault());
                 inlines.Add(run);
             }
             if (p.Parent is C1ListItem item && item.Parent is C1List list && item.Blocks.IndexOf(p) == item.Blocks.Count - 1)
