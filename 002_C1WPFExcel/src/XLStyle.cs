@@ -321,10 +321,9 @@ namespace C1.WPF.Excel
 				foreach (short ifmt in book._formats.Keys)
 				{
 					maxid = Math.Max(maxid, ifmt);
-					// Built-in format ids below 176 are reused only when the UI culture name
-					// equals "en-us". String Equals is ordinal here, so a culture name with
-					// different case does not match. Custom ids (176 and up) are always compared.
-					if (ifmt >= 176 || System.Globalization.CultureInfo.CurrentUICulture.Name.Equals("en-us"))
+					// Built-in format ids below 176 are reused only when the UI culture is
+					// "en-US". Custom ids (176 and up) are always compared.
+					if (ifmt >= 176 || System.Globalization.CultureInfo.CurrentUICulture.Name.Equals("en-US"))
 					{
 						var curfmt = book._formats[ifmt];
 						if (curfmt.Equals(srcfmt))
@@ -812,8 +811,8 @@ namespace C1.WPF.Excel
 		}
 		internal static string GetColorToText(Color clr)
 		{
-			// Only colors that survive the palette round trip unchanged are named. All others are
-			// written as AARRGGBB hex.
+			// Colors that survive the palette round trip unchanged and have a name are named. All
+			// others are written as AARRGGBB hex.
 			int bgrIndex = XLStyle.IndexFromColor(clr);
 			Color testColor = XLStyle.ColorFromIndex(bgrIndex);
             if (clr != testColor)
@@ -828,10 +827,11 @@ namespace C1.WPF.Excel
                 {
                     case CLR_WINDOWINFO: return "infoBackground [80]";
                     case CLR_WINDOWTEXT: return "windowText [64]";
+                    case 9: return "white [9]";
                 }
             }
 
-            return "infoBackground [80]";
+            return GetHexColor(clr);
 		}
 		internal static Color GetColorFromText(string text)
 		{
@@ -842,7 +842,10 @@ namespace C1.WPF.Excel
 				case "infoBackground [80]": return SystemColors.InfoColor;
 				case "buttonFace [67]": return SystemColors.MenuColor;
 			}
-			// Unrecognized text, including hex strings, always maps to the info background color.
+			// AARRGGBB hex; other unrecognized text maps to the info background color.
+			uint argb;
+			if (text != null && text.Length == 8 && uint.TryParse(text, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out argb))
+				return Color.FromArgb((byte)(argb >> 24), (byte)(argb >> 16), (byte)(argb >> 8), (byte)argb);
 			return SystemColors.InfoColor;
 		}
 
@@ -960,9 +963,8 @@ namespace C1.WPF.Excel
 		/// <returns>The hash code.</returns>
 		public override int GetHashCode()
 		{
-			// Hash codes come from object identity, so styles that are Equal can hash differently.
-			// Equal styles are not collapsed in hash-based collections.
-			return base.GetHashCode();
+			// Built from settings Equals compares, so that equal styles hash alike.
+			return Format.GetHashCode() ^ BackColor.GetHashCode() ^ ForeColor.GetHashCode() ^ (int)AlignHorz ^ ((int)AlignVert << 4) ^ (_icvLeft & 0xffff) << 8;
 		}
 
 		#region Format
@@ -1167,9 +1169,8 @@ namespace C1.WPF.Excel
 				// "tt" must be replaced before "t", or "tt" would become "A/PA/P".
 				fmt = ReplaceUnquoted(fmt, "t", "A/P");
 
-                    // CultureInfo names use "ja-JP", so "jp-jp" is never matched by a standard
-                    // culture and this prefix is not added here.
-                    if (System.Globalization.CultureInfo.CurrentCulture.ToString().ToLower().Equals("jp-jp"))
+                    // Japanese culture: the Japanese locale prefix.
+                    if (System.Globalization.CultureInfo.CurrentCulture.ToString().ToLower().Equals("ja-jp"))
                         fmt = "[$-411]" + fmt;
             }
 
