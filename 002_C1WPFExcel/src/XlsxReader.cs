@@ -374,8 +374,11 @@ namespace C1.WPF.Excel
 					cell.Value = v == "1" || v == "true";
 					break;
 				case "str":
-				case "e":
 					cell.Value = v;
+					break;
+				case "e":
+					// an error value, as XLCell.GetErrorValue makes it
+					cell.Value = v == null ? null : new Exception(v);
 					break;
 				case "d":
 					DateTime date;

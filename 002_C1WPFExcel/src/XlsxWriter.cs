@@ -294,7 +294,8 @@ namespace C1.WPF.Excel
 		}
 
 		// A cell: strings go to the shared string table, DateTime values as day numbers (with a
-		// date format, see StyleIndex), numbers as they are, other objects as their text.
+		// date format, see StyleIndex), numbers as they are, error values (exceptions, see
+		// XLCell.GetErrorValue) as their text, other objects as their text.
 		void WriteCell(XmlWriter w, string reference, object value, int xf, string formula)
 		{
 			string ns = Main.NamespaceName;
@@ -312,6 +313,11 @@ namespace C1.WPF.Excel
 				text = Num(((DateTime)value).ToOADate());
 			else if (value is TimeSpan)
 				text = Num(((TimeSpan)value).TotalDays);
+			else if (value is Exception && XLCell.ErrorIndex(((Exception)value).Message) >= 0)
+			{
+				type = "e";
+				text = XLCell._errorTexts[XLCell.ErrorIndex(((Exception)value).Message)];
+			}
 			else if (value != null && Type.GetTypeCode(value.GetType()) >= TypeCode.SByte && Type.GetTypeCode(value.GetType()) <= TypeCode.Decimal)
 				text = Num(Convert.ToDouble(value, CultureInfo.InvariantCulture));
 			else if (value != null)
