@@ -6,7 +6,7 @@ namespace C1.WPF.Excel
 	/// <summary>
 	/// Represents a worksheet: a sparse grid of cells whose rows, columns and cells are made on demand.
 	/// </summary>
-	public class XLSheet
+	public partial class XLSheet
 	{
 		C1XLBook _book;
 		string _name;
@@ -114,7 +114,7 @@ namespace C1.WPF.Excel
 	/// Represents a cell: its value (null, string, bool, DateTime, a number, an error value or an
 	/// <see cref="XLPictureShape"/>), its formula and its style.
 	/// </summary>
-	public class XLCell
+	public partial class XLCell
 	{
 		internal XLCell()
 		{
@@ -126,37 +126,6 @@ namespace C1.WPF.Excel
 		public XLStyle Style { get; set; }
 		/// <summary>Gets or sets the formula of the cell, without the leading '=' (null if none).</summary>
 		public string Formula { get; set; }
-
-		// Error values (as in "#DIV/0!") by their BIFF8 error codes.
-		internal static readonly string[] _errorTexts = { "#NULL!", "#DIV/0!", "#VALUE!", "#REF!", "#NAME?", "#NUM!", "#N/A" };
-		static readonly byte[] _errorCodes = { 0x00, 0x07, 0x0F, 0x17, 0x1D, 0x24, 0x2A };
-
-		// The value of an error cell: an exception whose message is the error text, such as "#N/A".
-		internal static object GetErrorValue(byte code)
-		{
-			int i = Array.IndexOf(_errorCodes, code);
-			return new Exception(i < 0 ? "#N/A" : _errorTexts[i]);
-		}
-
-		// The BIFF8 code of an error value whose message is the error text, with or without the
-		// '#' and the '!'.
-		internal static short GetErrorCode(Exception error)
-		{
-			int i = ErrorIndex(error.Message);
-			if (i < 0)
-				throw new ArgumentException(C1XLBook.GetString("Unknown error value: " + error.Message));
-			return _errorCodes[i];
-		}
-
-		// Position of an error text in _errorTexts, or -1.
-		internal static int ErrorIndex(string text)
-		{
-			text = (text ?? string.Empty).Trim().TrimStart('#').TrimEnd('!').ToUpperInvariant();
-			for (int i = 0; i < _errorTexts.Length; i++)
-				if (_errorTexts[i].TrimStart('#').TrimEnd('!') == text)
-					return i;
-			return -1;
-		}
 	}
 
 	/// <summary>

@@ -377,7 +377,7 @@ namespace C1.WPF.Excel
 					cell.Value = v;
 					break;
 				case "e":
-					// an error value, as XLCell.GetErrorValue makes it
+					// an error value: an exception whose message is the error text
 					cell.Value = v == null ? null : new Exception(v);
 					break;
 				case "d":

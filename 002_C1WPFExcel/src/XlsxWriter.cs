@@ -28,6 +28,8 @@ namespace C1.WPF.Excel
 		// alignment names by XLAlignHorzEnum / XLAlignVertEnum value
 		internal static readonly string[] HorzAligns = { "general", "left", "center", "right", "fill", "justify", "centerContinuous" };
 		internal static readonly string[] VertAligns = { "top", "center", "bottom", "justify" };
+		// texts of error values (an error value is an exception with such a message)
+		static readonly string[] ErrorTexts = { "#NULL!", "#DIV/0!", "#VALUE!", "#REF!", "#NAME?", "#NUM!", "#N/A" };
 		// a column width unit is a maximum digit width (7 pixels of the default font), 105 twips
 		internal const double TwipsPerWidth = 105;
 		// EMUs (drawing units) per twip
@@ -294,8 +296,8 @@ namespace C1.WPF.Excel
 		}
 
 		// A cell: strings go to the shared string table, DateTime values as day numbers (with a
-		// date format, see StyleIndex), numbers as they are, error values (exceptions, see
-		// XLCell.GetErrorValue) as their text, other objects as their text.
+		// date format, see StyleIndex), numbers as they are, error values as error cells, other
+		// objects as their text.
 		void WriteCell(XmlWriter w, string reference, object value, int xf, string formula)
 		{
 			string ns = Main.NamespaceName;
@@ -313,10 +315,10 @@ namespace C1.WPF.Excel
 				text = Num(((DateTime)value).ToOADate());
 			else if (value is TimeSpan)
 				text = Num(((TimeSpan)value).TotalDays);
-			else if (value is Exception && XLCell.ErrorIndex(((Exception)value).Message) >= 0)
+			else if (value is Exception && Array.IndexOf(ErrorTexts, ((Exception)value).Message) >= 0)
 			{
 				type = "e";
-				text = XLCell._errorTexts[XLCell.ErrorIndex(((Exception)value).Message)];
+				text = ((Exception)value).Message;
 			}
 			else if (value != null && Type.GetTypeCode(value.GetType()) >= TypeCode.SByte && Type.GetTypeCode(value.GetType()) <= TypeCode.Decimal)
 				text = Num(Convert.ToDouble(value, CultureInfo.InvariantCulture));

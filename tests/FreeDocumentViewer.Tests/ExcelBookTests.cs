@@ -101,15 +101,6 @@ namespace FreeDocumentViewer.Tests
 		}
 
 		[Fact]
-		public void ErrorValuesConvertBetweenCodesAndTexts()
-		{
-			Assert.Equal("#DIV/0!", ((Exception)XLCell.GetErrorValue(0x07)).Message);
-			Assert.Equal(0x2A, XLCell.GetErrorCode(new Exception("N/A")));
-			Assert.Equal(0x1D, XLCell.GetErrorCode((Exception)XLCell.GetErrorValue(0x1D)));
-			Assert.Throws<ArgumentException>(() => XLCell.GetErrorCode(new Exception("OOPS")));
-		}
-
-		[Fact]
 		public void CellReferencesConvertBetweenLettersAndIndices()
 		{
 			Assert.Equal("A", XlsxWriter.ColumnName(0));
