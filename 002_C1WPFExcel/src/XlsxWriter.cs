@@ -18,6 +18,7 @@ namespace C1.WPF.Excel
 		internal static readonly XNamespace Main = "http://schemas.openxmlformats.org/spreadsheetml/2006/main";
 		internal static readonly XNamespace Rel = "http://schemas.openxmlformats.org/officeDocument/2006/relationships";
 		internal static readonly XNamespace PkgRel = "http://schemas.openxmlformats.org/package/2006/relationships";
+		static readonly XNamespace PkgTypes = "http://schemas.openxmlformats.org/package/2006/content-types";
 		internal static readonly XNamespace Xdr = "http://schemas.openxmlformats.org/drawingml/2006/spreadsheetDrawing";
 		internal static readonly XNamespace A = "http://schemas.openxmlformats.org/drawingml/2006/main";
 		internal const string RelTypes = "http://schemas.openxmlformats.org/officeDocument/2006/relationships/";
@@ -115,8 +116,6 @@ namespace C1.WPF.Excel
 				WritePart("[Content_Types].xml", types);
 			}
 		}
-
-		static readonly XNamespace PkgTypes = "http://schemas.openxmlformats.org/package/2006/content-types";
 
 		static XElement Override(string part, string type)
 		{
