@@ -34,7 +34,7 @@ namespace FreeDocumentViewer
                     break;
                 case "xls":
                 case "xlsx":
-                    ViewerHost.Content = new emptyviewercontrol();
+                    ViewerHost.Content = new excelviewercontrol(file);
                     break;
                 default:
                     ViewerHost.Content = new textviewercontrol(file, false);

@@ -1,7 +1,10 @@
 using System.Windows;
 using System.Windows.Controls;
+using C1.WPF.RichTextBox;
 using C1.WPF.PdfViewer;
 using System.Windows.Interop;
+using C1.WPF.FlexGrid;
+using C1.WPF.Excel;
 
 namespace FreeDocumentViewer
 {

@@ -1,0 +1,28 @@
+using System.Windows.Controls;
+using C1.WPF.Excel;
+using C1.WPF.FlexGrid;
+using ExcelGrid;
+
+namespace FreeDocumentViewer
+{
+    public partial class excelviewercontrol : UserControl
+    {
+        /// <summary>Shows the cells of the book's first sheet, a grid row per sheet row.</summary>
+        public excelviewercontrol(string file)
+        {
+            InitializeComponent();
+            C1XLBook book = new C1XLBook();
+            book.Load(file);
+            XLSheet sheet = book.Sheets[0];
+            for (int c = 0; c < sheet.Columns.Count; c++)
+                c1FlexGrid1.Columns.Add(new Column());
+            for (int r = 0; r < sheet.Rows.Count; r++)
+            {
+                c1FlexGrid1.Rows.Add(new Row());
+                for (int c = 0; c < sheet.Columns.Count; c++)
+                    c1FlexGrid1[r, c] = sheet[r, c].Value;
+            }
+            ColorSchemeManager.ApplyColorScheme(c1FlexGrid1, ColorScheme.Blue);
+        }
+    }
+}
