@@ -222,9 +222,8 @@ namespace C1.WPF.RichTextBox
             var proxy = _toggle.Content as Proxy;
             if (proxy != null)
                 _toggle.IsChecked = Contains(flags, proxy.Flags);
-            // Content is set to a Border in the constructor, so this cast gives null and the
-            // method returns after updating the header button.
-            var list = Content as C1MenuList;
+            // The menu list is the child of the Border set as Content in the constructor.
+            var list = ((System.Windows.Controls.Border)Content).Child as C1MenuList;
             if (list == null) return;
             foreach (var mi in list.Items.OfType<C1MenuItem>())
             {

@@ -18,7 +18,7 @@ namespace C1.WPF.RichTextBox
             range.TrimRuns();
             foreach (var editRange in range.EditRanges)
                 foreach (var run in editRange.Runs)
-                    run.FontSize -= 2;
+                    if (run.FontSize > 2) run.FontSize -= 2;
         }
     }
 }

@@ -53,13 +53,14 @@ namespace C1.WPF.RichTextBox
             public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
             {
                 double result;
-                // Keeps only the digits, so "12 pt" reads as 12 and "10.5" reads as 105.
-                var text = new string(value.ToString().ToCharArray().Where(Char.IsDigit).ToArray());
-                if (Double.TryParse(text, NumberStyles.Any, CultureInfo.CurrentCulture, out result))
+                // Keeps only the digits and the decimal separator, so "12 pt" reads as 12 and "10.5"
+                // or "10,5" as 10.5.
+                var text = new string(value.ToString().ToCharArray().Where(c => Char.IsDigit(c) || c == '.' || c == ',').ToArray()).Replace(',', '.');
+                if (Double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out result))
                     return result;
 
-                // Text with no digits falls back to the font size of a new default run.
-                return new C1.WPF.RichTextBox.Documents.C1Run().FontSize;
+                // Text with no digits falls back to the font size of a new default run, in points.
+                return new C1.WPF.RichTextBox.Documents.C1Run().FontSize * pixelsToPoints;
             }
 
             public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)

@@ -153,8 +153,7 @@ namespace C1.WPF.RichTextBox
                     image.EndInit();
                     ImageAttach.SetStream(image, dialog.Stream);
                     string mimetype;
-                    // The lookup is by extension and is case-sensitive, so ".PNG" finds no match
-                    // and no format is set.
+                    // The lookup is by extension and ignores case, so ".PNG" finds "image/png".
                     if (ExtensionMimetype.TryGetValue(Path.GetExtension(dialog.Filename), out mimetype))
                         ImageAttach.SetFormat(image, mimetype);
                     
@@ -184,7 +183,7 @@ namespace C1.WPF.RichTextBox
         // Vector: http://en.wikipedia.org/wiki/Vector_file_format
 
         private static readonly Dictionary<string, string> ExtensionMimetype
-            = new Dictionary<string, string>
+            = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
             {
                 { ".bmp",  "image/bmp" },
                 { ".cod",  "image/cis-cod" },

@@ -32,6 +32,6 @@ namespace C1.WPF.RichTextBox {
     protected override C1TextAlignment? CheckedValue { get { return C1.WPF.RichTextBox.Documents.C1TextAlignment.Left; } }
 
     ///<inheritdoc/>
-    protected override C1TextAlignment? UnCheckedValue { get { return C1.WPF.RichTextBox.Documents.C1TextAlignment.Center; } }
+    protected override C1TextAlignment? UnCheckedValue { get { return C1.WPF.RichTextBox.Documents.C1TextAlignment.Left; } }
   }
 }
