@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Windows;
 
@@ -132,13 +133,9 @@ namespace C1.WPF.RichTextBox.Documents
                 return;
             }
             var run = new C1Run { Text = text };
-            if (_bold > 0)
+            if (_bold > 0 || _italic > 0)
             {
-                run.FontWeight = FontWeights.Bold;
-            }
-            if (_italic > 0)
-            {
-                run.FontStyle = FontStyles.Italic;
+                SetFormat(run);
             }
             if (_link != null)
             {
@@ -147,6 +144,20 @@ namespace C1.WPF.RichTextBox.Documents
             else
             {
                 _paragraph.Inlines.Add(run);
+            }
+        }
+
+        // apart from AddText, so that plain text reaches no WPF type
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void SetFormat(C1Run run)
+        {
+            if (_bold > 0)
+            {
+                run.FontWeight = FontWeights.Bold;
+            }
+            if (_italic > 0)
+            {
+                run.FontStyle = FontStyles.Italic;
             }
         }
     }

@@ -970,7 +970,8 @@ namespace C1.WPF.RichTextBox.Documents
             sb.AppendLine("}");
 
             // add color table
-            sb.AppendLine("{\\colortbl");
+            // entry 0 is the empty auto colour, so no colour is written as \highlight0 (none)
+            sb.AppendLine("{\\colortbl;");
             for (int i = 0; i < _colorTable.Count; i++)
             {
                 var color = _colorTable[i];
@@ -1052,7 +1053,10 @@ namespace C1.WPF.RichTextBox.Documents
                 {
                     RenderContent(child, sb);
                 }
-                sb.AppendLine(@"\par");
+                if (!(block is C1List)) // each item of a list ends with its own paragraph mark
+                {
+                    sb.AppendLine(@"\par");
+                }
                 return;
             }
 
@@ -1202,11 +1206,11 @@ namespace C1.WPF.RichTextBox.Documents
                         break;
                 }
 
+                // the item's paragraphs end with \par themselves
                 foreach (C1TextElement c in item)
                 {
                     RenderContent(c, sb);
                 }
-                sb.AppendLine(@"\par");
             }
         }
 
@@ -1327,7 +1331,8 @@ namespace C1.WPF.RichTextBox.Documents
                 if (back != currColor)
                 {
                     ((C1TextElement)_currentStyle).Background = e.Background;
-                    sb.AppendFormat(@"\cbpat{0}", GetColorKey(back));
+                    // a run's background is read back as \highlight, a block's as \cbpat
+                    sb.AppendFormat(e is C1Inline ? @"\highlight{0}" : @"\cbpat{0}", GetColorKey(back));
                 }
             }
         }
@@ -1429,8 +1434,7 @@ namespace C1.WPF.RichTextBox.Documents
         }
         int GetColorKey(Color clr)
         {
-            var i = _colorTable.IndexOf(clr);
-            return i >= 0 ? i : 0;
+            return _colorTable.IndexOf(clr) + 1;
         }
         // render text string into rich text string
         void RenderText(string text, StringBuilder sb)

@@ -132,4 +132,28 @@ namespace FreeDocumentViewer.Tests
             Assert.Equal('é', CodePage.GetCodePage("99999")[0xe9]);
         }
     }
+
+    public class HtmlFilterTests
+    {
+        [Fact]
+        public void ParagraphsListItemsAndRelativeLinks()
+        {
+            var doc = new HtmlFilter().ConvertToDocument(
+                "<p>Intro  text</p>\r\n\r\n<ul><li>xulrunner [<a href='xulrunner_License'>show license</a>]</li>\r\n\r\n<li>GeckoFX</li></ul>");
+            Assert.Equal(2, doc.Blocks.Count);
+            var intro = Assert.IsType<C1Paragraph>(doc.Blocks[0]);
+            Assert.Equal("Intro text", Assert.IsType<C1Run>(Assert.Single(intro.Inlines)).Text);
+
+            var list = Assert.IsType<C1List>(doc.Blocks[1]);
+            Assert.Equal(2, list.ListItems.Count);
+            var item = Assert.IsType<C1Paragraph>(Assert.Single(list.ListItems[0].Blocks));
+            Assert.Equal(3, item.Inlines.Count);
+            Assert.Equal("xulrunner [", ((C1Run)item.Inlines[0]).Text);
+            var link = Assert.IsType<C1Hyperlink>(item.Inlines[1]);
+            Assert.False(link.NavigateUri.IsAbsoluteUri);
+            Assert.Equal("xulrunner_License", link.NavigateUri.OriginalString);
+            Assert.Equal("show license", ((C1Run)Assert.Single(link.Inlines)).Text);
+            Assert.Equal("]", ((C1Run)item.Inlines[2]).Text);
+        }
+    }
 }
