@@ -81,6 +81,7 @@ namespace C1.WPF.RichTextBox.Documents
         private C1Paragraph _currentStyle;
         private Dictionary<int, char> _codePage = CodePage.GetCodePage("1252");
         private int _lineSpacingParameter;
+        private int _unicodeSkip;
         private C1Hyperlink _pendingLink;
         private int _pendingLinkLevel;
 
@@ -102,6 +103,7 @@ namespace C1.WPF.RichTextBox.Documents
             _codePage = CodePage.GetCodePage("1252");
             _lineSpacingParameter = 0;
             _pendingLink = null;
+            _unicodeSkip = 1;
 
             // start parsing
             _parser = new RtfParser(rtf);
@@ -350,13 +352,31 @@ namespace C1.WPF.RichTextBox.Documents
                     break;
 
                 // escaped chars
+                case @"uc": // number of alternate characters after each \u
+                    _unicodeSkip = token.Parameter;
+                    break;
                 case @"u": // unicode
                     AddText(new string((char)token.Parameter, 1));
-                    // the one-character alternate representation that follows (\uc1) is skipped
-                    var alternate = _parser.PeekToken();
-                    if (alternate.Type == RtfTokenType.Control || alternate.Type == RtfTokenType.Text)
+                    // the alternate representation that follows is skipped: \ucN characters,
+                    // each a \'hh byte or a character of text
+                    for (var n = _unicodeSkip; n > 0;)
                     {
-                        AddText(_parser.GetToken().Value.Substring(1));
+                        var alternate = _parser.PeekToken();
+                        if (alternate.Type == RtfTokenType.Control)
+                        {
+                            n--;
+                        }
+                        else if (alternate.Type == RtfTokenType.Text)
+                        {
+                            var skipped = Math.Min(n, alternate.Value.Length);
+                            AddText(alternate.Value.Substring(skipped));
+                            n -= skipped;
+                        }
+                        else
+                        {
+                            break;
+                        }
+                        _parser.GetToken();
                     }
                     break;
                 case @"tab": // tab
