@@ -81,6 +81,7 @@ namespace C1.WPF.RichTextBox.Documents
         private C1Paragraph _currentStyle;
         private Dictionary<int, char> _codePage = CodePage.GetCodePage("1252");
         private int _lineSpacingParameter;
+        private int _unicodeSkip;
         private C1Hyperlink _pendingLink;
         private int _pendingLinkLevel;
 
@@ -102,6 +103,7 @@ namespace C1.WPF.RichTextBox.Documents
             _codePage = CodePage.GetCodePage("1252");
             _lineSpacingParameter = 0;
             _pendingLink = null;
+            _unicodeSkip = 1;
 
             // start parsing
             _parser = new RtfParser(rtf);
@@ -350,13 +352,31 @@ namespace C1.WPF.RichTextBox.Documents
                     break;
 
                 // escaped chars
+                case @"uc": // number of alternate characters after each \u
+                    _unicodeSkip = token.Parameter;
+                    break;
                 case @"u": // unicode
                     AddText(new string((char)token.Parameter, 1));
-                    // the one-character alternate representation that follows (\uc1) is skipped
-                    var alternate = _parser.PeekToken();
-                    if (alternate.Type == RtfTokenType.Control || alternate.Type == RtfTokenType.Text)
+                    // the alternate representation that follows is skipped: \ucN characters,
+                    // each a \'hh byte or a character of text
+                    for (var n = _unicodeSkip; n > 0;)
                     {
-                        AddText(_parser.GetToken().Value.Substring(1));
+                        var alternate = _parser.PeekToken();
+                        if (alternate.Type == RtfTokenType.Control)
+                        {
+                            n--;
+                        }
+                        else if (alternate.Type == RtfTokenType.Text)
+                        {
+                            var skipped = Math.Min(n, alternate.Value.Length);
+                            AddText(alternate.Value.Substring(skipped));
+                            n -= skipped;
+                        }
+                        else
+                        {
+                            break;
+                        }
+                        _parser.GetToken();
                     }
                     break;
                 case @"tab": // tab
@@ -970,7 +990,8 @@ namespace C1.WPF.RichTextBox.Documents
             sb.AppendLine("}");
 
             // add color table
-            sb.AppendLine("{\\colortbl");
+            // entry 0 is the empty auto colour, so no colour is written as \highlight0 (none)
+            sb.AppendLine("{\\colortbl;");
             for (int i = 0; i < _colorTable.Count; i++)
             {
                 var color = _colorTable[i];
@@ -1052,7 +1073,10 @@ namespace C1.WPF.RichTextBox.Documents
                 {
                     RenderContent(child, sb);
                 }
-                sb.AppendLine(@"\par");
+                if (!(block is C1List)) // each item of a list ends with its own paragraph mark
+                {
+                    sb.AppendLine(@"\par");
+                }
                 return;
             }
 
@@ -1202,11 +1226,11 @@ namespace C1.WPF.RichTextBox.Documents
                         break;
                 }
 
+                // the item's paragraphs end with \par themselves
                 foreach (C1TextElement c in item)
                 {
                     RenderContent(c, sb);
                 }
-                sb.AppendLine(@"\par");
             }
         }
 
@@ -1327,7 +1351,8 @@ namespace C1.WPF.RichTextBox.Documents
                 if (back != currColor)
                 {
                     ((C1TextElement)_currentStyle).Background = e.Background;
-                    sb.AppendFormat(@"\cbpat{0}", GetColorKey(back));
+                    // a run's background is read back as \highlight, a block's as \cbpat
+                    sb.AppendFormat(e is C1Inline ? @"\highlight{0}" : @"\cbpat{0}", GetColorKey(back));
                 }
             }
         }
@@ -1429,8 +1454,7 @@ namespace C1.WPF.RichTextBox.Documents
         }
         int GetColorKey(Color clr)
         {
-            var i = _colorTable.IndexOf(clr);
-            return i >= 0 ? i : 0;
+            return _colorTable.IndexOf(clr) + 1;
         }
         // render text string into rich text string
         void RenderText(string text, StringBuilder sb)
