@@ -1,8 +1,6 @@
 using System;
-using System.Runtime.CompilerServices;
 using System.Text;
 
-[assembly: InternalsVisibleTo("FreeDocumentViewer.Tests")]
 
 namespace C1.WPF.RichTextBox.Documents
 {

@@ -276,7 +276,7 @@ namespace C1.WPF.RichTextBox
         private int Insert(C1Document source, int pos)
         {
             bool first = true;
-            foreach (var paragraph in C1RichTextBoxView.Paragraphs(source).ToList())
+            foreach (var paragraph in TextMap.Paragraphs(source).ToList())
             {
                 if (!first)
                 {
@@ -287,7 +287,7 @@ namespace C1.WPF.RichTextBox
                 foreach (var inline in paragraph.Inlines.ToList())
                 {
                     new C1TextPointer(_document, pos).InsertInline(inline);
-                    pos += C1RichTextBoxView.LengthOf(inline);
+                    pos += TextMap.Length_(inline);
                 }
             }
             return pos;

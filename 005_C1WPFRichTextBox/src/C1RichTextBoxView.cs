@@ -46,40 +46,6 @@ namespace C1.WPF.RichTextBox
             AddHandler(MouseLeftButtonUpEvent, new MouseButtonEventHandler((s, e) => _owner.OnViewMouseSelectionCompleted()), true);
         }
 
-        #region the model's text offsets (as C1Document.Text counts them)
-
-        // The paragraphs under an element, in document order: each one is a line of the text.
-        internal static IEnumerable<C1Paragraph> Paragraphs(C1TextElement e)
-        {
-            if (e is C1Paragraph p)
-            {
-                yield return p;
-                yield break;
-            }
-            foreach (C1TextElement child in e)
-            {
-                if (child is C1Block)
-                {
-                    foreach (var q in Paragraphs(child)) yield return q;
-                }
-            }
-        }
-
-        // A run takes an offset a character, a span those of its inlines, an embedded element one.
-        internal static int LengthOf(C1Inline inline)
-        {
-            if (inline is C1Run run) return run.Text.Length;
-            if (inline is C1Span span)
-            {
-                int length = 0;
-                foreach (var child in span.Inlines) length += LengthOf(child);
-                return length;
-            }
-            return 1;
-        }
-
-        #endregion
-
         #region building the flow document
 
         public void Rebuild()
@@ -191,7 +157,7 @@ namespace C1.WPF.RichTextBox
                 if (child.InlineAlignment == C1VerticalAlignment.Subscript) view.BaselineAlignment = BaselineAlignment.Subscript;
                 if (child.InlineAlignment == C1VerticalAlignment.Superscript) view.BaselineAlignment = BaselineAlignment.Superscript;
                 inlines.Add(view);
-                var length = LengthOf(child);
+                var length = TextMap.Length_(child);
                 _pieces.Add(new Piece { Element = view, Paragraph = paragraph, Start = _pos, Length = length });
                 _pos += length;
             }
