@@ -1500,24 +1500,20 @@ namespace C1.WPF.Excel
 				{
 					Token tkn = _tokens.Pop();
 					AddChild(fc.Children, tkn);
-					if (i < size)
+					if (i < size && (i == 0 || args.IndexOf(_tokens.Count + 1) > 1))
 					{
 						stk.Push(new AttributeToken(Book, TokenAttributes.Skip, position + 3));
 						position += 4;
+						jump.Add(position);
 					}
-					else
+					else if (i == size)
 					{
 						stk.Push(af2);
 						position += af2.Length;
+						jump.Add(position);
 					}
-					jump.Add(position);
 					position += tkn.Length;
 					stk.Push(tkn);
-					foreach (Token child in tkn.Children)
-					{
-						position += child.Length;
-						stk.Push(tkn);
-					}
 				}
 
 				if (jump.Count > 0)
@@ -1696,7 +1692,7 @@ namespace C1.WPF.Excel
 					_tokens.Push(new BooleanToken(Book, false));
 					return;
 				}
-                if (IsReference(refer))
+                if (IsReference(refer.ToUpper()))
 				{
 					_tokens.Push(new ReferenceToken(Book, refer));
 					return;
@@ -1791,8 +1787,12 @@ namespace C1.WPF.Excel
 				else if (Char == '#')
 				{
 					Next('#', false);
-					string error = GetText();
-					Next('!', false);
+					int start = _position;
+					while (char.IsLetterOrDigit(Char) || Char == '/')
+						Next();
+					if (Char == '!' || Char == '?')
+						Next();
+					string error = _text.Substring(start, _position - start);
 					short errorCode = XLCell.GetErrorCode(new Exception(error));
 					_tokens.Push(new ErrorToken(Book, errorCode));
 				}
@@ -1859,7 +1859,8 @@ namespace C1.WPF.Excel
 						if (Char == ',')
 						{
 							Next(',');
-							array.Columns++;
+							if (array.Rows == 1)
+								array.Columns++;
 						}
 						else if (Char == ';')
 						{
@@ -1975,15 +1976,15 @@ namespace C1.WPF.Excel
 				Next('%');
 
 				List<Token> tl = new List<Token>();
-				while (!(_tokens.Peek() is ConstantToken))
+				while (_tokens.Peek() is BinaryToken)
 				{
 					if (_tokens.Count <= 1)
 						return;
 					tl.Add(_tokens.Pop());
 				}
 				_tokens.Push(new PercentToken(Book));
-				foreach (var tkn in tl)
-					_tokens.Push(tkn);
+				for (int i = tl.Count - 1; i >= 0; i--)
+					_tokens.Push(tl[i]);
 			}
 
 			private void Less()

@@ -6,7 +6,7 @@ namespace C1.WPF.Excel
 	/// <summary>
 	/// Represents a worksheet: a sparse grid of cells whose rows, columns and cells are made on demand.
 	/// </summary>
-	public class XLSheet
+	public partial class XLSheet
 	{
 		C1XLBook _book;
 		string _name;
@@ -114,7 +114,7 @@ namespace C1.WPF.Excel
 	/// Represents a cell: its value (null, string, bool, DateTime, a number or an
 	/// <see cref="XLPictureShape"/>), its formula and its style.
 	/// </summary>
-	public class XLCell
+	public partial class XLCell
 	{
 		internal XLCell()
 		{
