@@ -111,7 +111,7 @@ namespace C1.WPF.Excel
 	}
 
 	/// <summary>
-	/// Represents a cell: its value (null, string, bool, DateTime, a number or an
+	/// Represents a cell: its value (null, string, bool, DateTime, a number, an error value or an
 	/// <see cref="XLPictureShape"/>), its formula and its style.
 	/// </summary>
 	public partial class XLCell
