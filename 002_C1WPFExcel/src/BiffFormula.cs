@@ -1305,16 +1305,13 @@ namespace C1.WPF.Excel
 				StringBuilder sb = new StringBuilder();
 				while (Char != '\0')
 				{
-					bool end = false;
-					foreach (char ch in ends)
-						if (Char == ch && ch != NextChar
-							&& (sb.Length == 0 || ch != PreviousChar))
-						{
-							end = true;
+					if (Array.IndexOf(ends, Char) >= 0)
+					{
+						if (Char != NextChar)
 							break;
-						}
-					if (end)
-						break;
+						sb.Append(Char);
+						Next();
+					}
 					sb.Append(Char);
 					Next();
 				}

@@ -14,12 +14,12 @@ namespace C1.WPF.Excel
 
 		void SaveXls(Stream stream)
 		{
-			throw new NotSupportedException(GetString(".xls files are not supported yet."));
+			new XlsWriter(this).Write(stream);
 		}
 
 		void LoadXls(Stream stream)
 		{
-			throw new NotSupportedException(GetString(".xls files are not supported yet."));
+			new XlsReader(this).Read(stream);
 		}
 	}
 }
