@@ -247,7 +247,22 @@ namespace C1.WPF.Excel
 					cell.Value = br.ReadByte() != 0 ? XLCell.GetErrorValue(value) : (object)(value != 0);
 					break;
 				case BiffCode.FORMULA:
-					var formula = new BiffFormula(sheet, br);
+					BiffFormula formula;
+					try
+					{
+						formula = new BiffFormula(sheet, br);
+					}
+					catch (NotSupportedException)
+					{
+						// tokens this library does not know: the cached number alone
+						br.Position = 12;
+						if (br.ReadUInt16() != 0xffff)
+						{
+							br.Position = 6;
+							SetNumber(cell, br.ReadDouble());
+						}
+						break;
+					}
 					if (!formula.IsTable)
 					{
 						formula.SharedRow = row;

@@ -20,6 +20,7 @@ namespace C1.WPF.Excel
 		int _stringCount;
 		// XF index of each style object seen (the exporter makes one per cell), and the distinct styles
 		Dictionary<XLStyle, int> _xfs = new Dictionary<XLStyle, int>(ReferenceEqualityComparer.Instance);
+		Dictionary<XLStyle, int> _distinct = new Dictionary<XLStyle, int>();
 		List<XLStyle> _styles = new List<XLStyle>();
 		Dictionary<XLCell, BiffFormula> _formulas = new Dictionary<XLCell, BiffFormula>();
 
@@ -75,7 +76,7 @@ namespace C1.WPF.Excel
 
 		static void ForEachCell(XLSheet sheet, Action<int, int, XLCell> action)
 		{
-			for (int r = 0; r < sheet.Rows.Count; r++)
+			for (int r = 0; r < sheet.Rows.Count && r < 65536; r++)
 			{
 				var row = sheet.Rows.Get(r);
 				if (row != null)
@@ -105,16 +106,17 @@ namespace C1.WPF.Excel
 					_strings.Add(text);
 				}
 			}
+			int xf;
 			if (cell.Style != null && !_xfs.ContainsKey(cell.Style))
 			{
-				int i = _styles.IndexOf(cell.Style);
-				if (i < 0)
+				// UpdateBiff may change the style (border colors): an unchanged copy is the key
+				if (!_distinct.TryGetValue(cell.Style, out xf))
 				{
+					_distinct[cell.Style.Clone()] = xf = FirstStyleXF + _styles.Count;
 					cell.Style.UpdateBiff(_book);
 					_styles.Add(cell.Style);
-					i = _styles.Count - 1;
 				}
-				_xfs[cell.Style] = FirstStyleXF + i;
+				_xfs[cell.Style] = xf;
 			}
 		}
 
@@ -411,7 +413,8 @@ namespace C1.WPF.Excel
 			int frozenRows = sheet.Rows.Frozen, frozenCols = sheet.Columns.Frozen;
 			bool frozen = frozenRows > 0 || frozenCols > 0;
 			bw.Open(BiffCode.WINDOW2);
-			bw.Write((short)(0x06b6 | (frozen ? 0x0108 : 0)));
+			// grid lines, headers, zeros, outline symbols; the first sheet is selected and shown
+			bw.Write((short)(0x00b6 | (frozen ? 0x0108 : 0) | (sheet == _book.Sheets[0] ? 0x0600 : 0)));
 			bw.Write(0);
 			bw.Write(64);
 			bw.Write(0);
