@@ -5,12 +5,10 @@ namespace C1.WPF.Excel
 	{
 		public BiffExtName(C1XLBook book, string name, string formula)
 		{
-			Book = book;
 			Name = name;
 			Formula = formula;
 		}
 
-		public C1XLBook Book { get; private set; }
 		public string Name { get; private set; }
 		public string Formula { get; private set; }
 	}

@@ -46,11 +46,10 @@ namespace C1.WPF.Excel
 		AfterEquality = 6,
 	}
 
-	// tAttr option bits.
+	// tAttr option bits (1, volatile, is only read).
 	[Flags]
 	internal enum TokenAttributes : byte
 	{
-		Volatile = 1,
 		OptimizedIf = 2,
 		OptimizedChoose = 4,
 		Skip = 8,
