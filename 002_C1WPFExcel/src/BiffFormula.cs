@@ -1384,7 +1384,10 @@ namespace C1.WPF.Excel
 
 				int level = _tokens.Count;
 				Next('(');
+				Stack<Token> outsides = _outsides;
+				_outsides = new Stack<Token>();
 				int value = GetArguments();
+				_outsides = outsides;
 				Next(')');
 
 				Token tkn = GetFunction(name, value, level);
@@ -1623,7 +1626,7 @@ namespace C1.WPF.Excel
 				{
                     var up_refer = refer.ToUpper();
                     Next(':');
-                    var temp = GetName();
+                    var temp = GetName(false);
 					var up_temp = temp.ToUpper();
 
                     _tokens.Push(new AreaToken(Book, up_refer + ":" + up_temp));
@@ -1748,9 +1751,12 @@ namespace C1.WPF.Excel
 					_space = (SpacesType)0xff;
 					
 					_expression = true;
+					Stack<Token> outsides = _outsides;
+					_outsides = new Stack<Token>();
 					
 					Expression();
 					
+					_outsides = outsides;
 					_expression = false;
 					
 					_space = temp;
@@ -1774,12 +1780,16 @@ namespace C1.WPF.Excel
 					_outsides.Push(new UnaryPlusToken(Book));
 					Next('+', false);
 					Expression();
+					if (_outsides.Count > 0)
+						_tokens.Push(_outsides.Pop());
 				}
 				else if (Char == '-')
 				{
 					_outsides.Push(new UnaryMinusToken(Book));
 					Next('-', false);
 					Expression();
+					if (_outsides.Count > 0)
+						_tokens.Push(_outsides.Pop());
 				}
 				else if (Char == '#')
 				{
@@ -2187,7 +2197,7 @@ namespace C1.WPF.Excel
 								}
 
 								bool lastPushedToken = prev is NameToken || prev is IntersectionToken
-									|| prev is ParenthesesToken;
+									|| prev is ParenthesesToken || prev is AreaToken || prev is ReferenceToken;
 								Factor(true);
 								if (lastPushedToken)
 									_tokens.Push(new IntersectionToken(Book));

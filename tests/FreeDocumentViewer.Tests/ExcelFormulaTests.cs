@@ -31,6 +31,8 @@ namespace FreeDocumentViewer.Tests
 		[InlineData("CHOOSE(2,1+1,\"b\",SUM(B1:B2))")]
 		[InlineData("1+SUM(A1:B2)%")]
 		[InlineData("SUM({1,2;3,4})")]
+		[InlineData("-MAX(A1:B2,1+1)*-(2-3)")]
+		[InlineData("SUM(A1:B2 B1:C3)")]
 		public void FormulaTextSurvivesTokensAndBack(string text)
 		{
 			Assert.Equal(text, Text(Tokens(text)));
