@@ -1305,16 +1305,13 @@ namespace C1.WPF.Excel
 				StringBuilder sb = new StringBuilder();
 				while (Char != '\0')
 				{
-					bool end = false;
-					foreach (char ch in ends)
-						if (Char == ch && ch != NextChar
-							&& (sb.Length == 0 || ch != PreviousChar))
-						{
-							end = true;
+					if (Array.IndexOf(ends, Char) >= 0)
+					{
+						if (Char != NextChar)
 							break;
-						}
-					if (end)
-						break;
+						sb.Append(Char);
+						Next();
+					}
 					sb.Append(Char);
 					Next();
 				}
@@ -1387,7 +1384,10 @@ namespace C1.WPF.Excel
 
 				int level = _tokens.Count;
 				Next('(');
+				Stack<Token> outsides = _outsides;
+				_outsides = new Stack<Token>();
 				int value = GetArguments();
+				_outsides = outsides;
 				Next(')');
 
 				Token tkn = GetFunction(name, value, level);
@@ -1500,24 +1500,20 @@ namespace C1.WPF.Excel
 				{
 					Token tkn = _tokens.Pop();
 					AddChild(fc.Children, tkn);
-					if (i < size)
+					if (i < size && (i == 0 || args.IndexOf(_tokens.Count + 1) > 1))
 					{
 						stk.Push(new AttributeToken(Book, TokenAttributes.Skip, position + 3));
 						position += 4;
+						jump.Add(position);
 					}
-					else
+					else if (i == size)
 					{
 						stk.Push(af2);
 						position += af2.Length;
+						jump.Add(position);
 					}
-					jump.Add(position);
 					position += tkn.Length;
 					stk.Push(tkn);
-					foreach (Token child in tkn.Children)
-					{
-						position += child.Length;
-						stk.Push(tkn);
-					}
 				}
 
 				if (jump.Count > 0)
@@ -1630,7 +1626,7 @@ namespace C1.WPF.Excel
 				{
                     var up_refer = refer.ToUpper();
                     Next(':');
-                    var temp = GetName();
+                    var temp = GetName(false);
 					var up_temp = temp.ToUpper();
 
                     _tokens.Push(new AreaToken(Book, up_refer + ":" + up_temp));
@@ -1696,7 +1692,7 @@ namespace C1.WPF.Excel
 					_tokens.Push(new BooleanToken(Book, false));
 					return;
 				}
-                if (IsReference(refer))
+                if (IsReference(refer.ToUpper()))
 				{
 					_tokens.Push(new ReferenceToken(Book, refer));
 					return;
@@ -1755,9 +1751,12 @@ namespace C1.WPF.Excel
 					_space = (SpacesType)0xff;
 					
 					_expression = true;
+					Stack<Token> outsides = _outsides;
+					_outsides = new Stack<Token>();
 					
 					Expression();
 					
+					_outsides = outsides;
 					_expression = false;
 					
 					_space = temp;
@@ -1781,18 +1780,26 @@ namespace C1.WPF.Excel
 					_outsides.Push(new UnaryPlusToken(Book));
 					Next('+', false);
 					Expression();
+					if (_outsides.Count > 0)
+						_tokens.Push(_outsides.Pop());
 				}
 				else if (Char == '-')
 				{
 					_outsides.Push(new UnaryMinusToken(Book));
 					Next('-', false);
 					Expression();
+					if (_outsides.Count > 0)
+						_tokens.Push(_outsides.Pop());
 				}
 				else if (Char == '#')
 				{
 					Next('#', false);
-					string error = GetText();
-					Next('!', false);
+					int start = _position;
+					while (char.IsLetterOrDigit(Char) || Char == '/')
+						Next();
+					if (Char == '!' || Char == '?')
+						Next();
+					string error = _text.Substring(start, _position - start);
 					short errorCode = XLCell.GetErrorCode(new Exception(error));
 					_tokens.Push(new ErrorToken(Book, errorCode));
 				}
@@ -1859,7 +1866,8 @@ namespace C1.WPF.Excel
 						if (Char == ',')
 						{
 							Next(',');
-							array.Columns++;
+							if (array.Rows == 1)
+								array.Columns++;
 						}
 						else if (Char == ';')
 						{
@@ -1975,15 +1983,15 @@ namespace C1.WPF.Excel
 				Next('%');
 
 				List<Token> tl = new List<Token>();
-				while (!(_tokens.Peek() is ConstantToken))
+				while (_tokens.Peek() is BinaryToken)
 				{
 					if (_tokens.Count <= 1)
 						return;
 					tl.Add(_tokens.Pop());
 				}
 				_tokens.Push(new PercentToken(Book));
-				foreach (var tkn in tl)
-					_tokens.Push(tkn);
+				for (int i = tl.Count - 1; i >= 0; i--)
+					_tokens.Push(tl[i]);
 			}
 
 			private void Less()
@@ -2189,7 +2197,7 @@ namespace C1.WPF.Excel
 								}
 
 								bool lastPushedToken = prev is NameToken || prev is IntersectionToken
-									|| prev is ParenthesesToken;
+									|| prev is ParenthesesToken || prev is AreaToken || prev is ReferenceToken;
 								Factor(true);
 								if (lastPushedToken)
 									_tokens.Push(new IntersectionToken(Book));
