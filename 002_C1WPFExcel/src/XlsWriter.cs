@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using C1.WPF.Excel.Tokens;
 using OpenMcdf;
 
 namespace C1.WPF.Excel
@@ -249,7 +250,10 @@ namespace C1.WPF.Excel
 				bw.Write((short)(formula.Length - 2));
 				bw.Write(0);
 				bw.Write(0);
-				bw.WriteString(named.Name, true);
+				// the name has no count of its own here: option flags and characters
+				var name = new MemoryStream();
+				StringToken.WriteString(new BinaryWriter(name), named.Name);
+				bw.Write(name.ToArray());
 				bw.Write(Copy(formula, 2));
 				bw.Close();
 			}
