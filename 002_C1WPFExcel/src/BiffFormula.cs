@@ -1331,6 +1331,22 @@ namespace C1.WPF.Excel
 				return sb.ToString();
 			}
 
+			// The exponent after a number's digits ("E-3"), or an empty string.
+			private string GetExponent()
+			{
+				int start = _position;
+				if (Char == 'E' || Char == 'e')
+				{
+					Next();
+					if ((Char == '+' || Char == '-') && char.IsDigit(NextChar))
+						Next();
+					if (char.IsDigit(Char))
+						return _text.Substring(start, _position - start) + GetNumber();
+				}
+				_position = start;
+				return string.Empty;
+			}
+
 			private int GetArguments()
 			{
 				int num = 0;
@@ -1808,7 +1824,7 @@ namespace C1.WPF.Excel
 					Next('.');
 					if (char.IsDigit(Char))
 					{
-						string fraction = string.Format("0.{0}", GetNumber());
+						string fraction = string.Format("0.{0}", GetNumber()) + GetExponent();
 						_tokens.Push(new NumberToken(Book,
 							Convert.ToDouble(fraction, CultureInfo.InvariantCulture)));
 					}
@@ -1818,14 +1834,17 @@ namespace C1.WPF.Excel
 					char preChar = PreviousChar;
 					
 					string value = GetNumber();
+					string exponent = Char == '.' ? null : GetExponent();
 					if (Char == '.')
 					{
 						Next('.');
 						if (char.IsDigit(Char))
 							value = value + "." + GetNumber();
 						_tokens.Push(new NumberToken(Book,
-							Convert.ToDouble(value, CultureInfo.InvariantCulture)));
+							Convert.ToDouble(value + GetExponent(), CultureInfo.InvariantCulture)));
 					}
+					else if (exponent.Length > 0)
+						_tokens.Push(new NumberToken(Book, Convert.ToDouble(value + exponent, CultureInfo.InvariantCulture)));
 					else if (Char == '_' || Char == '\'' || IsNameChar(Char))
 					{
 						_position -= value.Length;

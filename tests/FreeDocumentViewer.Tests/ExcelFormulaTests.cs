@@ -56,6 +56,12 @@ namespace FreeDocumentViewer.Tests
 			Assert.Equal(new byte[] { 1, 1, 0 }, array[10..13]);
 		}
 
+		[Fact]
+		public void NumbersWithExponentsAreNumbers()
+		{
+			Assert.Equal("0.0025+1000+50", Text(Tokens("2.5E-3+1E3+.5e2")));
+		}
+
 		[Theory]
 		[InlineData("SUM(A1:)")]
 		[InlineData("[Book1]Sheet1!A1:B2")]
