@@ -597,6 +597,11 @@ namespace C1.WPF.DataGrid.Excel
 					if (value is VerticalAlignment)
 						style.AlignVert = GetExcelVertAlignment((VerticalAlignment)value);
 				}
+				else if (propInfo == PropGridBoundColumn_TextWrapping)
+				{
+					if (value is TextWrapping)
+						style.WordWrap = (TextWrapping)value != TextWrapping.NoWrap;
+				}
 				else if (propInfo == PropControl_Background)
 				{
 					var color = GetWinFormsColorFromBrushOrColor(value);
