@@ -178,7 +178,12 @@ namespace C1.WPF.FlexGrid
                         var elem = _grid.Cells.GetCellElement(nr) as Border;
                         if (elem != null)
                         {
-                            CopyBrushes(elem, comp);
+                            // A cell whose content changes with its state (the drop-down button
+                            // of the cursor cell) is built again; the others take the new brushes.
+                            if (elem.Child?.GetType() != comp.Child?.GetType())
+                                _grid.Cells.Invalidate(nr);
+                            else
+                                CopyBrushes(elem, comp);
                         }
 
                         factory.DisposeCell(_grid, CellType.Cell, comp);
@@ -210,6 +215,12 @@ namespace C1.WPF.FlexGrid
                         if (brush != null)
                         {
                             dst.SetValue(dp, brush);
+                        }
+                        // a brush the fresh cell leaves unset, such as a cursor foreground the
+                        // cell no longer has, is cleared on the live element
+                        else if (dst.ReadLocalValue(dp) is Brush)
+                        {
+                            dst.ClearValue(dp);
                         }
                     }
                 }
