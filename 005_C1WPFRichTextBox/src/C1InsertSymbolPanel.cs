@@ -1,7 +1,6 @@
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 
 namespace C1.WPF.RichTextBox
@@ -24,11 +23,21 @@ namespace C1.WPF.RichTextBox
             list.ItemTemplate = new DataTemplate { VisualTree = symbol };
             ScrollViewer.SetHorizontalScrollBarVisibility(list, ScrollBarVisibility.Disabled);
             list.SetBinding(ItemsControl.ItemsSourceProperty, new Binding { Path = new PropertyPath(ProxyProperty("ItemsProperty")) });
-            list.SetBinding(Selector.SelectedItemProperty, new Binding { Path = new PropertyPath(ProxyProperty("SelectionProperty")), Mode = BindingMode.TwoWay });
+            // The symbol picked becomes the Proxy's Selection, which inserts it; the list's own
+            // selection is cleared, so that the same symbol can be picked again.
+            list.SelectionChanged += (s, e) =>
+            {
+                if (list.SelectedItem is char picked && DataContext is DependencyObject proxy)
+                {
+                    list.SelectedItem = null;
+                    proxy.SetValue(ProxyProperty("SelectionProperty"), picked);
+                }
+            };
             Content = list;
         }
 
-        // The Proxy's Items and Selection properties are private to it; the panel binds to them.
+        // The Proxy's Items and Selection properties are private to it; the panel binds to Items
+        // and sets Selection.
         private static DependencyProperty ProxyProperty(string field)
         {
             return (DependencyProperty)typeof(C1InsertSymbolTool.Proxy).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);

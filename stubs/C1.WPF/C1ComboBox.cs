@@ -96,7 +96,9 @@ namespace C1.WPF
         {
             var combo = (C1ComboBox)d;
             combo._syncing = true;
-            combo._list.SelectedItem = e.NewValue;
+            // A value that is not an item clears the list's selection; as SelectedItem it would be
+            // refused, leaving the old item selected and not pickable again.
+            combo._list.SelectedIndex = combo._list.Items.IndexOf(e.NewValue);
             combo._text.Text = combo.ItemText(e.NewValue);
             combo._syncing = false;
         }
