@@ -59,17 +59,7 @@ namespace C1.WPF.RichTextBox
                 IsDropDownOpen = false;
                 if (RichTextBox != null)
                 {
-                    using (new DocumentHistoryGroup(RichTextBox.DocumentHistory))
-                    {
-                        var selection = RichTextBox.Selection;
-                        selection.TrimRuns();
-                        RichTextBox.Selection = selection;
-                        foreach (var range in selection.EditRanges)
-                        {
-                            SetValue(range, brush);
-                        }
-                        RichTextBox.Focus();
-                    }
+                    C1RichTextTool.SetOnEditRanges(RichTextBox, range => SetValue(range, brush));
                 }
             };
             return button;

@@ -78,6 +78,20 @@ namespace C1.WPF.RichTextBox {
         });
     }
 
+    // Trims the runs of the box's selection and sets a value on each of its edit ranges, as one
+    // undo step, then refocuses the box.
+    internal static void SetOnEditRanges(C1.WPF.RichTextBox.C1RichTextBox box, System.Action<C1.WPF.RichTextBox.Documents.C1TextRange> set) {
+      using (new C1.WPF.RichTextBox.Documents.DocumentHistoryGroup(box.DocumentHistory)) {
+        var selection = box.Selection;
+        selection.TrimRuns();
+        box.Selection = selection;
+        foreach (var range in selection.EditRanges) {
+          set(range);
+        }
+        box.Focus();
+      }
+    }
+
     private static void OnRichTextBoxChanged(DependencyObject d, DependencyPropertyChangedEventArgs a) {
       // Elements that do not implement IUpdateableTool get no handlers at all and never refresh.
       var tool = d as IUpdateableTool;

@@ -44,17 +44,7 @@ namespace C1.WPF.RichTextBox
             if (RichTextBox != null)
             {
                 var value = IsChecked == true ? CheckedValue : UnCheckedValue;
-                using (new DocumentHistoryGroup(RichTextBox.DocumentHistory))
-                {
-                    var selection = RichTextBox.Selection;
-                    selection.TrimRuns();
-                    RichTextBox.Selection = selection;
-                    foreach (var range in selection.EditRanges)
-                    {
-                        SetValue(range, value);
-                    }
-                    RichTextBox.Focus();
-                }
+                C1RichTextTool.SetOnEditRanges(RichTextBox, range => SetValue(range, value));
                 Update();
             }
         }
