@@ -541,7 +541,7 @@ namespace C1.WPF.DataGrid.Excel
             ExportUtils.AddFontPropertiesToBag(DataGrid, workingPropertyBag);
 			workingPropertyBag[PropGrid_HorizontalGridLinesBrush] = DataGrid.HorizontalGridLinesBrush;
 			workingPropertyBag[PropGrid_VerticalGridLinesBrush] = DataGrid.VerticalGridLinesBrush;
-			workingPropertyBag[PropControl_VerticalAlignment] = VerticalAlignment.Center;
+			workingPropertyBag[PropGridColumn_VerticalAlignment] = VerticalAlignment.Center;
 
             var elementPropertyBag = ExportUtils.GetStyleProperties(_columnHeaderStyleProperties, gridStyle);
             elementPropertyBag = ExportUtils.MergePropertyBags(workingPropertyBag, elementPropertyBag);
