@@ -348,7 +348,7 @@ namespace C1.WPF.RichTextBox.Documents
                     break;
 
                 case @"plain": // reset to default character properties
-                    GetLastInline().Style.Clear();
+                    GetNewRun().Style.Clear(); // a new run, so that the text before keeps its format
                     break;
 
                 // escaped chars
