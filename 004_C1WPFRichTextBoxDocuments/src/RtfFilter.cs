@@ -1073,7 +1073,7 @@ namespace C1.WPF.RichTextBox.Documents
                 {
                     RenderContent(child, sb);
                 }
-                if (!(block is C1List)) // each item of a list ends with its own paragraph mark
+                if (block is C1Paragraph) // lists, items, tables, rows and cells hold paragraphs that end with their own mark
                 {
                     sb.AppendLine(@"\par");
                 }
