@@ -79,6 +79,7 @@ namespace C1.WPF.RichTextBox.Documents
         Dictionary<int, string> _fontTable = new Dictionary<int, string>();
         Stack<C1Paragraph> _stateStack = new Stack<C1Paragraph>();
         private C1Paragraph _currentStyle;
+        private C1Run _currentRunStyle;
         private Dictionary<int, char> _codePage = CodePage.GetCodePage("1252");
         private int _lineSpacingParameter;
         private int _unicodeSkip;
@@ -209,7 +210,7 @@ namespace C1.WPF.RichTextBox.Documents
 
                 case @"cbpat":
                     C1Paragraph p = GetLastParagraph();
-                    p.Background = new SolidColorBrush(GetColor(token.Parameter));
+                    p.Background = token.Parameter <= 0 ? null : new SolidColorBrush(GetColor(token.Parameter)); // 0: no shading
                     break;
 
                 case @"ql":
@@ -1001,6 +1002,7 @@ namespace C1.WPF.RichTextBox.Documents
 
             // initialize formatting context
             _currentStyle = new C1Paragraph();
+            _currentRunStyle = new C1Run();
 
             RenderContent(doc, sb);
             sb.AppendLine("}");
@@ -1337,23 +1339,36 @@ namespace C1.WPF.RichTextBox.Documents
                     sb.AppendFormat(@"\cf{0}", GetColorKey(fore));
                 }
             }
+            else if (((C1TextElement)_currentStyle).Foreground != null)
+            {
+                // no colour after a colour is the automatic one, entry 0
+                ((C1TextElement)_currentStyle).Foreground = null;
+                sb.Append(@"\cf0");
+            }
         }
         void SetBackground(C1TextElement e, StringBuilder sb)
         {
             var bg = e.Background as SolidColorBrush;
+            // a run's background (\highlight) is tracked apart from a block's (\cbpat)
+            var current = e is C1Inline ? _currentRunStyle : (C1TextElement)_currentStyle;
             if (bg != null)
             {
                 Color back = bg.Color;
-                var curr = ((C1TextElement)_currentStyle).Background as SolidColorBrush;
+                var curr = current.Background as SolidColorBrush;
                 var currColor = curr != null
                     ? curr.Color
                     : System.Windows.Media.Colors.Transparent;
                 if (back != currColor)
                 {
-                    ((C1TextElement)_currentStyle).Background = e.Background;
-                    // a run's background is read back as \highlight, a block's as \cbpat
+                    current.Background = e.Background;
                     sb.AppendFormat(e is C1Inline ? @"\highlight{0}" : @"\cbpat{0}", GetColorKey(back));
                 }
+            }
+            else if (current.Background != null)
+            {
+                // no background after one: index 0 is none
+                current.Background = null;
+                sb.Append(e is C1Inline ? @"\highlight0" : @"\cbpat0");
             }
         }
         void SetTextAlignment(C1Block block, StringBuilder sb)
