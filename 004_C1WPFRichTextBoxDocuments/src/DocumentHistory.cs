@@ -34,11 +34,8 @@ namespace C1.WPF.RichTextBox.Documents
 
         public DocumentHistory(C1Document document)
         {
-            Document = document;
             document.History = this;
         }
-
-        public C1Document Document { get; }
 
         public event EventHandler HistoryChanged;
 
