@@ -1120,6 +1120,12 @@ namespace C1.WPF.RichTextBox.Documents
         void RenderHyperlink(C1Hyperlink link, StringBuilder sb)
         {
             RenderFormat(link, sb);
+            // A reader takes back the format of the group's start at its end, so the format
+            // written inside the field is forgotten after it.
+            var saved = new C1Paragraph();
+            var savedRun = new C1Run();
+            CopyStyle(saved, _currentStyle);
+            CopyStyle(savedRun, _currentRunStyle);
             sb.Append(@"{\field");
             // Braces are doubled because this is a format string; the output is
             // {\*\fldinst{HYPERLINK "target"}}.
@@ -1131,6 +1137,8 @@ namespace C1.WPF.RichTextBox.Documents
             }
             // Closes the inner result group, \fldrslt and \field.
             sb.Append(@"}}}");
+            CopyStyle(_currentStyle, saved);
+            CopyStyle(_currentRunStyle, savedRun);
         }
 
         // render image
