@@ -141,6 +141,8 @@ namespace C1.WPF.RichTextBox.Documents
                 _start = _end = s;
                 if (s == e) return;
                 var lines = map.LinesIn(s, e);
+                // A range that ends at a paragraph's start takes the break before it, so it joins that paragraph too.
+                if (lines[lines.Count - 1].End < e) lines.Add(map.Lines[map.IndexAt(e)]);
                 var first = lines[0];
                 var last = lines[lines.Count - 1];
                 DeleteInline(first.Paragraph, s - first.Start, Math.Min(e, first.End) - first.Start);

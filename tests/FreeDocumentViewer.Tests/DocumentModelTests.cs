@@ -72,6 +72,10 @@ namespace FreeDocumentViewer.Tests
             new C1TextRange(doc, 1, 8).Delete();
             Assert.Equal("ahi", doc.Text);
             Assert.Single(doc.Blocks);
+
+            doc = Doc(Para("title"), Para("body"));
+            new C1TextRange(doc, 0, 6).Delete(); // a whole line with its break
+            Assert.Equal("body", doc.Text);
         }
 
         [Fact]
