@@ -171,6 +171,12 @@ namespace C1.WPF.RichTextBox.Documents
                 }
                 if (TextMap.Ancestor<C1TableCell>(first.Paragraph) == TextMap.Ancestor<C1TableCell>(last.Paragraph))
                 {
+                    // A range from a paragraph's start takes it whole: the last one keeps its own format.
+                    if (s == first.Start)
+                    {
+                        RemoveParagraph(first.Paragraph);
+                        return;
+                    }
                     var target = first.Paragraph.Inlines;
                     var source = last.Paragraph.Inlines;
                     var keep = target.Count == 1 && TextMap.Length_(target[0]) == 0 && source.Count > 0;

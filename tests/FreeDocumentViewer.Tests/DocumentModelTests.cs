@@ -73,9 +73,12 @@ namespace FreeDocumentViewer.Tests
             Assert.Equal("ahi", doc.Text);
             Assert.Single(doc.Blocks);
 
-            doc = Doc(Para("title"), Para("body"));
-            new C1TextRange(doc, 0, 6).Delete(); // a whole line with its break
+            var title = Para("title");
+            title.TextAlignment = C1TextAlignment.Center;
+            doc = Doc(title, Para("body"));
+            new C1TextRange(doc, 0, 6).Delete(); // a whole line with its break; the next keeps its format
             Assert.Equal("body", doc.Text);
+            Assert.Equal(C1TextAlignment.Left, ((C1Block)Assert.Single(doc.Blocks)).TextAlignment);
         }
 
         [Fact]
