@@ -530,9 +530,9 @@ namespace C1.WPF.RichTextBox.Documents
 
                     // append text to font name
                     case RtfTokenType.Text:
-                        // Font names are read only one level inside the font table; text in deeper
-                        // groups, such as panose data, is skipped.
-                        if (_parser.Level == level + 1) // ignore panaffe on the font tables
+                        // Font names are read in the font table itself or one level inside it (one
+                        // group per font); text in deeper groups, such as panose data, is skipped.
+                        if (_parser.Level <= level + 1) // ignore panaffe on the font tables
                         {
                             var name = token.Value;
                             // The name ends with the semicolon that separates table entries; an
