@@ -141,6 +141,8 @@ namespace C1.WPF.RichTextBox.Documents
                 _start = _end = s;
                 if (s == e) return;
                 var lines = map.LinesIn(s, e);
+                // A range that ends at a paragraph's start takes the break before it, so it joins that paragraph too.
+                if (lines[lines.Count - 1].End < e) lines.Add(map.Lines[map.IndexAt(e)]);
                 var first = lines[0];
                 var last = lines[lines.Count - 1];
                 DeleteInline(first.Paragraph, s - first.Start, Math.Min(e, first.End) - first.Start);
@@ -169,6 +171,12 @@ namespace C1.WPF.RichTextBox.Documents
                 }
                 if (TextMap.Ancestor<C1TableCell>(first.Paragraph) == TextMap.Ancestor<C1TableCell>(last.Paragraph))
                 {
+                    // A range from a paragraph's start takes it whole: the last one keeps its own format.
+                    if (s == first.Start)
+                    {
+                        RemoveParagraph(first.Paragraph);
+                        return;
+                    }
                     var target = first.Paragraph.Inlines;
                     var source = last.Paragraph.Inlines;
                     var keep = target.Count == 1 && TextMap.Length_(target[0]) == 0 && source.Count > 0;
