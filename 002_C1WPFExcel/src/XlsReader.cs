@@ -154,10 +154,18 @@ namespace C1.WPF.Excel
 		void ReadSheet(BiffReader br, XLSheet sheet)
 		{
 			bool frozen = false;
+			// the sheet's own BOF
+			br.Read();
 			while (br.Read() && br.Code != BiffCode.EOF)
 			{
 				switch (br.Code)
 				{
+					case BiffCode.BOF:
+						// an embedded chart's substream: its records (cached series values among them) are not the sheet's
+						while (br.Read() && br.Code != BiffCode.EOF)
+						{
+						}
+						break;
 					case BiffCode.DEFCOLWIDTH:
 						sheet.DefaultColumnWidth = (int)(br.ReadUInt16() * 105);
 						break;
