@@ -159,10 +159,10 @@ namespace C1.WPF.Excel
 		}
 
 		// A color element: rgb, indexed (palette), or theme with an optional tint; transparent
-		// for the automatic color or none.
+		// for the automatic color (also indexed 64, the system foreground) or none.
 		Color ReadColor(XElement e)
 		{
-			if (e == null || Flag(e, "auto"))
+			if (e == null || Flag(e, "auto") || (string)e.Attribute("indexed") == "64")
 				return Color.FromArgb(0, 0, 0, 0);
 			Color color;
 			if (e.Attribute("rgb") != null)
