@@ -1046,7 +1046,7 @@ namespace C1.WPF.Excel
 		{
 			// handle special cases
 			if (fmt == null || fmt.Length == 0)
-				return dataType == typeof(DateTime) ? "d" : string.Empty;
+				return dataType == typeof(DateTime) ? FormatDotNetToXLInternal("d", dataType) : string.Empty;
 
 			// if we don't know the type of the value, decide based on .NET format
 			bool autoType = dataType == null
