@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Controls;
 using C1.WPF.Excel;
 using C1.WPF.FlexGrid;
@@ -20,7 +21,11 @@ namespace FreeDocumentViewer
             {
                 c1FlexGrid1.Rows.Add(new Row());
                 for (int c = 0; c < sheet.Columns.Count; c++)
-                    c1FlexGrid1[r, c] = sheet[r, c].Value;
+                {
+                    // An error cell holds an exception whose message is the error text, such as "#N/A".
+                    object value = sheet[r, c].Value;
+                    c1FlexGrid1[r, c] = value is Exception ? ((Exception)value).Message : value;
+                }
             }
             ColorSchemeManager.ApplyColorScheme(c1FlexGrid1, ColorScheme.Blue);
         }
