@@ -32,6 +32,9 @@ namespace FreeDocumentViewer
                 case "rtf":
                     ViewerHost.Content = new textviewercontrol(file, true);
                     break;
+                case "docx":
+                    ViewerHost.Content = new textviewercontrol(file, false, true);
+                    break;
                 case "xls":
                 case "xlsx":
                     ViewerHost.Content = new excelviewercontrol(file);

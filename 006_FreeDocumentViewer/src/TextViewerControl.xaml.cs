@@ -6,13 +6,15 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.IO;
 using C1.WPF.RichTextBox.Documents;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Wordprocessing;
 
 
 namespace FreeDocumentViewer
 {
     public partial class textviewercontrol : UserControl
     {
-        public textviewercontrol(string file, bool isrtf)
+        public textviewercontrol(string file, bool isrtf, bool isdocx = false)
         {
             InitializeComponent();
 
@@ -27,6 +29,19 @@ namespace FreeDocumentViewer
             m.Items.Add(i);
             c1RichTextBox1.ContextMenu = m;
 
+
+            if (isdocx)
+            {
+                try
+                {
+                    c1RichTextBox1.Document = ReadDocx(file);
+                }
+                catch (Exception)
+                {
+                    MessageBox.Show("Cannot read Word document");
+                }
+                return;
+            }
 
             Encoding fe;
             // Only the first 1000 bytes decide the encoding; the whole file is then read with it.
@@ -49,6 +64,45 @@ namespace FreeDocumentViewer
             {
                 MessageBox.Show("Cannot detect encoding");
             }
+        }
+
+        /// <summary>
+        /// A paragraph per paragraph of the .docx body (those in table cells too), each with a run per
+        /// run holding its text and its own bold, italic and underline.
+        /// </summary>
+        private static C1Document ReadDocx(string file)
+        {
+            C1Document doc = new C1Document();
+            using (WordprocessingDocument word = WordprocessingDocument.Open(file, false))
+            {
+                foreach (Paragraph p in word.MainDocumentPart.Document.Body.Descendants<Paragraph>())
+                {
+                    C1Paragraph paragraph = new C1Paragraph();
+                    foreach (Run r in p.Descendants<Run>())
+                    {
+                        C1Run run = new C1Run { Text = string.Concat(r.Elements<Text>().Select(t => t.Text)) };
+                        RunProperties props = r.RunProperties;
+                        if (props != null)
+                        {
+                            if (IsOn(props.Bold))
+                                run.FontWeight = FontWeights.Bold;
+                            if (IsOn(props.Italic))
+                                run.FontStyle = FontStyles.Italic;
+                            if (props.Underline != null && props.Underline.Val != null && props.Underline.Val.Value != UnderlineValues.None)
+                                run.TextDecorations = C1TextDecorations.Underline;
+                        }
+                        paragraph.Inlines.Add(run);
+                    }
+                    doc.Blocks.Add(paragraph);
+                }
+            }
+            return doc;
+        }
+
+        /// <summary>An on/off property is on where it stands without a value or with a true one.</summary>
+        private static bool IsOn(OnOffType value)
+        {
+            return value != null && (value.Val == null || value.Val.Value);
         }
 
         /// <summary>
