@@ -62,10 +62,11 @@ namespace C1.WPF.Excel
 
 		/// <summary>
 		/// Saves the book to a file; the format follows the extension (.xls is BIFF8, any other Open XML).
+		/// The file is opened for reading too, as the .xls container's writer reads back what it wrote.
 		/// </summary>
 		public void Save(string fileName)
 		{
-			using (var stream = new FileStream(fileName, FileMode.Create, FileAccess.Write))
+			using (var stream = new FileStream(fileName, FileMode.Create, FileAccess.ReadWrite))
 				Save(stream, FormatFromFileName(fileName));
 		}
 

@@ -152,10 +152,11 @@ namespace C1.WPF.Excel
 			}
 		}
 
+		// An rgb value is opaque: Excel ignores its first byte, which many writers leave 00.
 		static Color Rgb(string argb)
 		{
-			uint v = uint.Parse(argb.Length == 6 ? "FF" + argb : argb, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
-			return Color.FromArgb((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
+			uint v = uint.Parse(argb, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
+			return Color.FromArgb(255, (byte)(v >> 16), (byte)(v >> 8), (byte)v);
 		}
 
 		// A color element: rgb, indexed (palette), or theme with an optional tint; transparent

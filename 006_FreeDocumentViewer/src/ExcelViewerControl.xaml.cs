@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Windows.Controls;
 using C1.WPF.Excel;
 using C1.WPF.FlexGrid;
@@ -22,9 +23,17 @@ namespace FreeDocumentViewer
                 c1FlexGrid1.Rows.Add(new Row());
                 for (int c = 0; c < sheet.Columns.Count; c++)
                 {
-                    // An error cell holds an exception whose message is the error text, such as "#N/A".
-                    object value = sheet[r, c].Value;
-                    c1FlexGrid1[r, c] = value is Exception ? ((Exception)value).Message : value;
+                    // An error cell holds an exception whose message is the error text, such as "#N/A";
+                    // a value in a number format other than General shows as that format gives it.
+                    XLCell cell = sheet[r, c];
+                    object value = cell.Value;
+                    string format = cell.Style == null || string.Equals(cell.Style.Format, "General", StringComparison.OrdinalIgnoreCase)
+                        ? null : XLStyle.FormatXLToDotNet(cell.Style.Format);
+                    if (value is Exception)
+                        value = ((Exception)value).Message;
+                    else if (!string.IsNullOrEmpty(format) && value is IFormattable)
+                        value = ((IFormattable)value).ToString(format, CultureInfo.CurrentCulture);
+                    c1FlexGrid1[r, c] = value;
                 }
             }
             ColorSchemeManager.ApplyColorScheme(c1FlexGrid1, ColorScheme.Blue);
