@@ -241,12 +241,29 @@ namespace C1.WPF.RichTextBox.Documents
             Parent?.CollectionOf(this)?.Remove(this);
         }
 
-        // Reports a change of this element or its content to the document it belongs to.
-        internal void OnChanged(IUndoAction action)
+        // The document this element was last taken out of, while it is out of every document.
+        internal C1Document TakenFrom;
+
+        // The document this element is in or, out of every document, the one that it or an
+        // ancestor was taken out of, where an undo step may put it back.
+        internal C1Document Home
+        {
+            get
+            {
+                var e = this;
+                while (e.Parent != null && e.TakenFrom == null) e = e.Parent;
+                return e as C1Document ?? e.TakenFrom;
+            }
+        }
+
+        // Reports a change of this element or its content to the document it belongs to. Out of
+        // every document, the change (or one moving an element taken from a document) is recorded
+        // while a group of that document's history is open; a change of any other element is not.
+        internal void OnChanged(IUndoAction action, C1Document takenFrom = null)
         {
             var doc = Document;
             if (doc != null) doc.OnContentChanged(action);
-            else DocumentHistory.Active?.Record(action);
+            else if ((Home ?? takenFrom)?.History is DocumentHistory history && history == DocumentHistory.Active) history.Record(action);
         }
 
         // Copies the local values of another element; with overwrite false, only those this
@@ -283,9 +300,11 @@ namespace C1.WPF.RichTextBox.Documents
                 item.Remove();
                 index = Math.Min(index, Count);
             }
+            var takenFrom = item.Home;
             base.InsertItem(index, item);
             item.Parent = _owner;
-            _owner.OnChanged(new Change(this, index, item, true));
+            item.TakenFrom = null;
+            _owner.OnChanged(new Change(this, index, item, true), takenFrom);
         }
 
         protected override void RemoveItem(int index)
@@ -293,6 +312,7 @@ namespace C1.WPF.RichTextBox.Documents
             var item = this[index];
             base.RemoveItem(index);
             item.Parent = null;
+            item.TakenFrom = _owner.Home;
             _owner.OnChanged(new Change(this, index, item, false));
         }
 

@@ -110,8 +110,7 @@ namespace C1.WPF.RichTextBox.Documents
 
         private bool IsEmpty => _start == _end;
 
-        // Makes a compound edit one undo step, recorded with the pieces it builds before
-        // inserting them.
+        // Makes a compound edit one undo step.
         private DocumentHistoryGroup Edit() => new DocumentHistoryGroup(Document.History);
 
         #endregion
@@ -123,10 +122,19 @@ namespace C1.WPF.RichTextBox.Documents
         {
             using (Edit())
             {
-                foreach (var piece in Pieces(new TextMap(Document)))
+                var history = Document.History;
+                if (history != null) history.Splitting = true;
+                try
                 {
-                    TextMap.SplitRuns(piece.Paragraph.Inlines, piece.To);
-                    TextMap.SplitRuns(piece.Paragraph.Inlines, piece.From);
+                    foreach (var piece in Pieces(new TextMap(Document)))
+                    {
+                        TextMap.SplitRuns(piece.Paragraph.Inlines, piece.To);
+                        TextMap.SplitRuns(piece.Paragraph.Inlines, piece.From);
+                    }
+                }
+                finally
+                {
+                    if (history != null) history.Splitting = false;
                 }
             }
         }

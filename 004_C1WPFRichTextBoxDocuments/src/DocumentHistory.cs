@@ -13,7 +13,8 @@ namespace C1.WPF.RichTextBox.Documents
     /// <summary>
     /// The undo and redo history of a document: it records every change of the document it is
     /// made for, from then on. A change made while no <see cref="DocumentHistoryGroup"/> is open
-    /// is one step; the changes made while groups are open form one step when the outermost closes.
+    /// is one step; the changes made while groups are open form one step when the outermost closes,
+    /// unless all they do is split runs.
     /// </summary>
     public class DocumentHistory
     {
@@ -23,10 +24,17 @@ namespace C1.WPF.RichTextBox.Documents
         private int _groupDepth;
         private bool _replaying;
         private DocumentHistory _outer;
+        // Whether the open group changed its document beyond splitting runs.
+        private bool _changed;
+        // Runs split by groups that changed nothing else, which make no step of their own: the
+        // next step takes them in, and undo and redo join them again first.
+        private readonly List<IUndoAction> _splits = new List<IUndoAction>();
 
-        // The history whose group is open: it also records the changes of elements that belong
-        // to no document yet (or any more), such as a paragraph being built before it is
-        // inserted, so that undo and redo find them as they were.
+        // Set while a range splits its runs, which changes neither the text nor its format.
+        internal bool Splitting;
+
+        // The history whose group is open: it also records the changes of elements taken out of
+        // its document, which an undo step may put back, so that undo and redo find them as they were.
         [ThreadStatic]
         private static DocumentHistory _active;
 
@@ -54,8 +62,8 @@ namespace C1.WPF.RichTextBox.Documents
         }
 
         // Moves the last step of one stack to the other, reverting or repeating it. Inside an
-        // open group, the group's own changes so far (such as runs split to trim a selection)
-        // are rolled back first, so that the step meets the document as it left it.
+        // open group, the group's own changes so far are rolled back first, and runs split since
+        // the last step are joined again, so that the step meets the document as it left it.
         private void Replay(List<List<IUndoAction>> from, List<List<IUndoAction>> to, bool undo)
         {
             if (from.Count == 0) return;
@@ -64,9 +72,11 @@ namespace C1.WPF.RichTextBox.Documents
             {
                 if (_group != null)
                 {
-                    for (int i = _group.Count - 1; i >= 0; i--) _group[i].Undo();
+                    _splits.AddRange(_group);
                     _group.Clear();
                 }
+                for (int i = _splits.Count - 1; i >= 0; i--) _splits[i].Undo();
+                _splits.Clear();
                 var step = from[from.Count - 1];
                 from.RemoveAt(from.Count - 1);
                 if (undo)
@@ -92,6 +102,7 @@ namespace C1.WPF.RichTextBox.Documents
             if (_group != null)
             {
                 _group.Add(action);
+                _changed |= !Splitting;
             }
             else
             {
@@ -101,6 +112,8 @@ namespace C1.WPF.RichTextBox.Documents
 
         private void Commit(List<IUndoAction> step)
         {
+            step.InsertRange(0, _splits);
+            _splits.Clear();
             _undo.Add(step);
             _redo.Clear();
             HistoryChanged?.Invoke(this, EventArgs.Empty);
@@ -110,6 +123,7 @@ namespace C1.WPF.RichTextBox.Documents
         {
             if (_groupDepth++ > 0) return;
             _group = new List<IUndoAction>();
+            _changed = false;
             _outer = _active;
             _active = this;
         }
@@ -121,7 +135,8 @@ namespace C1.WPF.RichTextBox.Documents
             _group = null;
             _active = _outer;
             _outer = null;
-            if (step.Count > 0) Commit(step);
+            if (!_changed) _splits.AddRange(step);
+            else if (step.Count > 0) Commit(step);
         }
     }
 

@@ -192,6 +192,29 @@ namespace FreeDocumentViewer.Tests
         }
 
         [Fact]
+        public void AGroupThatChangesNothingOfTheDocumentAddsNoStepAndKeepsRedo()
+        {
+            var doc = Doc(Para("abcdef"));
+            var history = new DocumentHistory(doc);
+            new C1TextRange(doc, 1, 3).Delete();
+            history.Undo();
+            // A view tool's click trims the selection's runs; Copy builds and edits a document of its own.
+            using (new DocumentHistoryGroup(history))
+            {
+                new C1TextRange(doc, 2, 2).TrimRuns();
+                var copy = Doc(Para("ab"), Para("cd"));
+                new C1TextRange(copy, 1, 2).Delete();
+            }
+            Assert.Equal(new[] { "ab", "cd", "ef" }, RunTexts((C1Paragraph)doc.Blocks[0]));
+            Assert.True(history.CanRedo);
+            history.Redo();
+            Assert.Equal("aef", doc.Text);
+            history.Undo();
+            Assert.Equal(new[] { "abcdef" }, RunTexts((C1Paragraph)doc.Blocks[0]));
+            Assert.False(history.CanUndo);
+        }
+
+        [Fact]
         public void UndoAndRedoOfARangeEditKeepTheMovedContent()
         {
             var doc = Doc(Para("see here now"));
