@@ -20,6 +20,15 @@ namespace C1.WPF.DataGrid
         Group
     }
 
+    [Flags]
+    public enum DataGridGridLinesVisibility
+    {
+        None = 0,
+        Horizontal = 1,
+        Vertical = 2,
+        All = Horizontal | Vertical
+    }
+
     public class C1DataGrid : Control
     {
         public static readonly DependencyProperty HorizontalGridLinesBrushProperty = DependencyProperty.Register(
