@@ -1366,12 +1366,14 @@ namespace C1.WPF.Excel
 					if (Char == ',' || Char == ';')
 					{
 						_tokens.Push(new MissingArgumentToken(Book));
+						_levels.Pop();
 						num++;
 					}
 					else
 					{
 						Expression();
-						if (_tokens.Peek() is AttributeToken)
+						// a SUM of one argument ends in its tAttrSum, which is the argument itself
+						if (_tokens.Peek() is AttributeToken && ((AttributeToken)_tokens.Peek()).Options != TokenAttributes.SingleAttributeSum)
 						{
 							Next();
 							Expression();

@@ -281,7 +281,7 @@ namespace C1.WPF.Excel
 			_used &= 0xfc;
 
 			// Skip, if we have no parent
-			if (Parent == null || Locked)
+			if (Parent == null)
 				return;
 
 			// Background, font and alignment not marked as defined are cleared to their

@@ -33,6 +33,8 @@ namespace FreeDocumentViewer.Tests
 		[InlineData("SUM({1,2;3,4})")]
 		[InlineData("-MAX(A1:B2,1+1)*-(2-3)")]
 		[InlineData("SUM(A1:B2 B1:C3)")]
+		[InlineData("MAX(1,SUM(A1:B2),3)")]
+		[InlineData("IF(1,2,SUM(A1:B2))+1")]
 		public void FormulaTextSurvivesTokensAndBack(string text)
 		{
 			Assert.Equal(text, Text(Tokens(text)));
@@ -51,6 +53,8 @@ namespace FreeDocumentViewer.Tests
 			byte[] choose = Tokens("CHOOSE(2,1+1,\"b\")");
 			Assert.Equal(new byte[] { 0x1E, 2, 0, 0x19, 0x04, 2, 0, 6, 0, 17, 0, 25, 0 }, choose[2..15]);
 			Assert.Equal(new byte[] { 0x19, 0x08, 3, 0, 0x42, 3, 100, 0 }, choose[^8..]);
+			// a missing argument leaves the operand classes of the formula as they are: IF stays tFuncVarV
+			Assert.Equal(new byte[] { 0x42, 3, 1, 0 }, Tokens("IF(1,2,3)+MAX(1,,2)")[23..27]);
 			// array constant: 2 columns, 2 rows after the tokens
 			byte[] array = Tokens("{1,2;3,4}");
 			Assert.Equal(new byte[] { 1, 1, 0 }, array[10..13]);
