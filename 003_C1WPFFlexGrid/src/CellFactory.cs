@@ -914,6 +914,10 @@ namespace C1.WPF.FlexGrid
 					{
 						cb.SetBinding(ToggleButton.IsCheckedProperty, b);
 					}
+					else
+					{
+						cb.IsChecked = grid[range.Row, range.Column] as bool?;
+					}
 					cb.FocusVisualStyle = null;
 				}
 			}

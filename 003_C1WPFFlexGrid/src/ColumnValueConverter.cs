@@ -156,9 +156,8 @@ namespace C1.WPF.FlexGrid
             }
 
             // look up value in list
-            if (_values != null && _exclusive)
+            if (_values != null && _exclusive && value != null)
             {
-                // A null value reaching here would throw on ToString.
                 var svalue = value.ToString();
                 foreach (var item in _values)
                 {

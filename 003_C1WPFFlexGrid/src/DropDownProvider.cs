@@ -166,8 +166,7 @@ namespace C1.WPF.FlexGrid
         // keydown on text
         void _tbKeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key != Key.Back && e.Key != Key.Delete)
-                _keyDown = true;
+            _keyDown = e.Key != Key.Back && e.Key != Key.Delete;
 
             // no items?
             if (_lb.Items.Count == 0)
@@ -309,9 +308,9 @@ namespace C1.WPF.FlexGrid
         {
             if (_lb.Items.Count > 0)
             {
-                // The flag absorbs the SelectionChanged this assignment raises; if the index is
-                // unchanged no event is raised and the flag stays set until the next change.
-                _updatingSelection = true;
+                // The flag absorbs the SelectionChanged this assignment raises, which only a
+                // change of index raises.
+                _updatingSelection = _lb.SelectedIndex != index;
                 _lb.SelectedIndex = index;
             }
             if (_lb.SelectedItem != null)

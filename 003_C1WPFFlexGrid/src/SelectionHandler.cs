@@ -236,7 +236,7 @@ namespace C1.WPF.FlexGrid
                     // A child that is a Control from another assembly is left alone, so only this
                     // library's own elements get their brushes overwritten.
                     var skipit = src is Control && src.GetType().Assembly != GetType().Assembly;
-                    if (!skipit)
+                    if (!skipit && src != null && dst != null)
                     {
                         CopyBrushes(dst, src);
                     }
