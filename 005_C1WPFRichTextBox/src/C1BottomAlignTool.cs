@@ -41,6 +41,6 @@ namespace C1.WPF.RichTextBox {
     protected override C1VerticalAlignment? CheckedValue { get { return C1VerticalAlignment.Bottom; } }
 
     ///<inheritdoc/>
-    protected override C1VerticalAlignment? UnCheckedValue { get { return C1VerticalAlignment.Baseline; } }
+    protected override C1VerticalAlignment? UnCheckedValue { get { return C1VerticalAlignment.Top; } }
   }
 }

@@ -38,14 +38,16 @@ namespace C1.WPF.RichTextBox {
     public void Update() {
       // On a change of history the handler is moved from the old one to the new one, so only one
       // history raises updates.
-      if (RichTextBox.DocumentHistory != _documentHistory) {
+      // With no editor the handler is only taken off the old history.
+      if (RichTextBox?.DocumentHistory != _documentHistory) {
         if (_documentHistory != null)
           _documentHistory.HistoryChanged -= OnHistoryChanged;
-        _documentHistory = RichTextBox.DocumentHistory;
-        _documentHistory.HistoryChanged += OnHistoryChanged;
+        _documentHistory = RichTextBox?.DocumentHistory;
+        if (_documentHistory != null)
+          _documentHistory.HistoryChanged += OnHistoryChanged;
       }
       // Enabled follows CanRedo, so the button greys out once there is nothing left to redo.
-      IsEnabled = RichTextBox.DocumentHistory.CanRedo;
+      IsEnabled = _documentHistory != null && _documentHistory.CanRedo;
     }
 
     #endregion

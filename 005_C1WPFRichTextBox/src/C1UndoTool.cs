@@ -32,20 +32,21 @@ namespace C1.WPF.RichTextBox
 		public void Update()
 		{
 			// The box can swap its history; the old one is unsubscribed first so it no longer
-			// drives this tool.
-			if (RichTextBox.DocumentHistory != _documentHistory)
+			// drives this tool. With no box the handler is only taken off the old history.
+			if (RichTextBox?.DocumentHistory != _documentHistory)
 			{
 				if (_documentHistory != null)
 				{
 					_documentHistory.HistoryChanged -= OnHistoryChanged;
 				}
-				_documentHistory = RichTextBox.DocumentHistory;
-				_documentHistory.HistoryChanged += OnHistoryChanged;
+				_documentHistory = RichTextBox?.DocumentHistory;
+				if (_documentHistory != null)
+					_documentHistory.HistoryChanged += OnHistoryChanged;
 			}
 			
 			// Runs on every Update, including those from HistoryChanged, so the button follows
 			// each undo and edit.
-			IsEnabled = RichTextBox.DocumentHistory.CanUndo;
+			IsEnabled = _documentHistory != null && _documentHistory.CanUndo;
 		}
 
 		private void OnHistoryChanged(object sender, EventArgs e)
