@@ -41,6 +41,11 @@ namespace FreeDocumentViewer
                 {
                     encoding = Encoding.BigEndianUnicode;
                 }
+                else if (filebytes[0] == 0xFF
+                    && filebytes[1] == 0xFE)
+                {
+                    encoding = Encoding.Unicode;
+                }
                 else if (filebytes[0] == 0
                         && filebytes[1] == 0
                         && filebytes[2] == 0xFE
@@ -59,9 +64,9 @@ namespace FreeDocumentViewer
                     encoding = Encoding.Default;
                 }
 
-                // StreamReader here is built without the detected encoding, so it applies its own
-                // preamble detection; disposing it also closes fs.
-                using (StreamReader sr = new StreamReader(fs))
+                // The chars are read with the encoding they are written back with below; disposing
+                // the reader also closes fs.
+                using (StreamReader sr = new StreamReader(fs, encoding))
                 {
                     sr.Read(filecharsRead, 0, filecharsRead.Length);
                 }

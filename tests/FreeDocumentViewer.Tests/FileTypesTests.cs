@@ -61,6 +61,13 @@ namespace FreeDocumentViewer.Tests
         }
 
         [Fact]
+        public void Utf16LittleEndianWithBomIsText()
+        {
+            Assert.True(IsText(Encoding.Unicode.GetBytes("\uFEFFgrüße\r\n"), out Encoding encoding));
+            Assert.Equal(Encoding.Unicode, encoding);
+        }
+
+        [Fact]
         public void PlainAsciiIsText()
         {
             Assert.True(IsText(Encoding.ASCII.GetBytes("plain text\n"), out _));
