@@ -1,5 +1,5 @@
-// Example of part 001: a C1DataGrid over a few products grouped by category, and a button that
-// saves the grid as .xlsx and as .xls with DataGridExtensions.Save.
+// Example of the DataGrid export (C1.WPF.DataGrid.Excel): a C1DataGrid over a few products grouped by
+// category, and a button that saves the grid as .xlsx and as .xls with DataGridExtensions.Save.
 using System;
 using System.Collections.Generic;
 using System.IO;
