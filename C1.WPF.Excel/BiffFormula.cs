@@ -515,7 +515,7 @@ namespace C1.WPF.Excel
 			AttributeToken attribute = null;
 
 			Stack<Token> list = new Stack<Token>();
-			int value = (int)(br.BaseStream.Length - parseLength);
+			int extraLength = (int)(br.BaseStream.Length - parseLength);
 			while (pos < parseLength)
 			{
 				Token tkn = Token.Create(br, book);
@@ -538,15 +538,15 @@ namespace C1.WPF.Excel
 				}
 			}
 
-			if (value > 0)
+			if (extraLength > 0)
 			{
-				List<ArrayToken> shedTokens = new List<ArrayToken>();
+				List<ArrayToken> arrayTokens = new List<ArrayToken>();
 				foreach (Token token in list.ToArray())
 				{
 					if (token is ArrayToken)
-						shedTokens.Insert(0, (ArrayToken)token);
+						arrayTokens.Insert(0, (ArrayToken)token);
 				}
-				foreach (ArrayToken tkn in shedTokens)
+				foreach (ArrayToken tkn in arrayTokens)
 					tkn.ReadValues(br);
 			}
 			return list;
@@ -570,16 +570,16 @@ namespace C1.WPF.Excel
 			if (tokens.Peek() is ParenthesesToken)
 				return tokens.Count;
 
-			int value = 0;
+			int length = 0;
 			Stack<Token> tkns = new Stack<Token>();
 			while (tokens.Count > level)
 			{
 				Token tkn = tokens.Pop();
-				value += tkn.Length;
+				length += tkn.Length;
 				tkns.Push(tkn);
 			}
 
-			tokens.Push(new MemoryFunctionToken(book, value));
+			tokens.Push(new MemoryFunctionToken(book, length));
 			tokens.Peek().ParamClass = paramClass;
 
 			while (tkns.Count > 0)
@@ -770,9 +770,7 @@ namespace C1.WPF.Excel
 							case SpacesType.BeforeCloseParen:
 								if (args.Length > 0)
 								{
-									string[] deststr = args;
-									string[] srcstr = deststr;
-									deststr[0] = srcstr[0] + new string(' ', spaces);
+									args[0] = args[0] + new string(' ', spaces);
 								}
 								str = ((ParenthesesToken)tkn).ToFormula(args);
 								break;
@@ -782,9 +780,7 @@ namespace C1.WPF.Excel
 							case SpacesType.CrBeforeCloseParen:
 								if (args.Length > 0)
 								{
-									string[] deststr = args;
-									string[] srcstr = deststr;
-									deststr[0] = srcstr[0] + Environment.NewLine;
+									args[0] = args[0] + Environment.NewLine;
 								}
 								str = ((ParenthesesToken)tkn).ToFormula(args);
 								break;
@@ -1404,11 +1400,11 @@ namespace C1.WPF.Excel
 				Next('(');
 				Stack<Token> outsides = _outsides;
 				_outsides = new Stack<Token>();
-				int value = GetArguments();
+				int count = GetArguments();
 				_outsides = outsides;
 				Next(')');
 
-				Token tkn = GetFunction(name, value, level);
+				Token tkn = GetFunction(name, count, level);
 				_tokens.Push(tkn);
 
 				_params.Pop();
@@ -1642,12 +1638,8 @@ namespace C1.WPF.Excel
 				string name, begin, end;
 				if (Char == ':')
 				{
-                    var up_refer = refer.ToUpper();
                     Next(':');
-                    var temp = GetName(false);
-					var up_temp = temp.ToUpper();
-
-                    _tokens.Push(new AreaToken(Book, up_refer + ":" + up_temp));
+                    _tokens.Push(new AreaToken(Book, refer.ToUpper() + ":" + GetName(false).ToUpper()));
 					return;
 				}
 				if (Char == '!')
@@ -1863,7 +1855,7 @@ namespace C1.WPF.Excel
 								_tokens.Push(new NumberToken(Book, -nValue));
 							}
 							else
-								_tokens.Push(new IntergerToken(Book, nValue));
+								_tokens.Push(new IntegerToken(Book, nValue));
 						}
 						catch (OverflowException)
 						{

@@ -142,8 +142,7 @@ namespace C1.WPF.Excel
 		{
             if (book == null)
             {
-                var msg = "Invalid parameter in XLStyle ctor ('book' must be non-null).";
-                throw new ArgumentException(C1XLBook.GetString(msg));
+                throw new ArgumentException(C1XLBook.GetString("Invalid parameter in XLStyle ctor ('book' must be non-null)."));
             }
 			_book = book;
 			Locked = true;

@@ -112,7 +112,7 @@ namespace C1.WPF.Excel
 			bool underline = br.ReadByte() != 0;
 			br.ReadBytes(3);
 			var font = new XLFont(br.ReadString(br.ReadByte()), size, bold, italic, underline,
-				color == 0x7fff ? System.Windows.Media.Color.FromArgb(0, 0, 0, 0) : XLStyle.ColorFromIndex(color));
+				color == XLStyle.CLR_WINDOWTEXT ? System.Windows.Media.Color.FromArgb(0, 0, 0, 0) : XLStyle.ColorFromIndex(color));
 			if (_book._fonts.Count == 0)
 				_book._defaultFont = font;
 			// BIFF has no font 4: a copy of the first font keeps list positions equal to font indices
@@ -167,7 +167,7 @@ namespace C1.WPF.Excel
 						}
 						break;
 					case BiffCode.DEFCOLWIDTH:
-						sheet.DefaultColumnWidth = (int)(br.ReadUInt16() * 105);
+						sheet.DefaultColumnWidth = (int)(br.ReadUInt16() * XlsxWriter.TwipsPerWidth);
 						break;
 					case BiffCode.DEFAULTROWHEIGHT:
 						br.ReadUInt16();
@@ -176,7 +176,7 @@ namespace C1.WPF.Excel
 					case BiffCode.COLINFO:
 						int first = br.ReadUInt16(), last = br.ReadUInt16(), width = br.ReadUInt16();
 						for (int c = first; c <= last && c < 256; c++)
-							sheet.Columns[c].Width = (int)Math.Round(width * 105 / 256.0);
+							sheet.Columns[c].Width = (int)Math.Round(width * XlsxWriter.TwipsPerWidth / 256.0);
 						break;
 					case BiffCode.ROW:
 						var row = sheet.Rows[br.ReadUInt16()];

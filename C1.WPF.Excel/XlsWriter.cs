@@ -311,7 +311,7 @@ namespace C1.WPF.Excel
 			bw.Open(BiffCode.FONT);
 			bw.Write((short)Math.Round(font.FontSize * 20));
 			bw.Write((short)(font.Italic ? 2 : 0));
-			bw.Write(XLStyle.IsTransparent(font.Color) ? (short)0x7fff : XLStyle.IndexFromColor(font.Color));
+			bw.Write(XLStyle.IsTransparent(font.Color) ? (short)XLStyle.CLR_WINDOWTEXT : XLStyle.IndexFromColor(font.Color));
 			bw.Write((short)(font.Bold ? 700 : 400));
 			bw.Write((short)0);
 			bw.Write((byte)(font.Underline ? 1 : 0));

@@ -155,11 +155,11 @@ namespace C1.WPF.Excel.Tokens
 	}
 
 	// tInt: an integer from 0 to 65535.
-	internal class IntergerToken : ConstantToken
+	internal class IntegerToken : ConstantToken
 	{
 		ushort _value;
 
-		public IntergerToken(C1XLBook b, int value)
+		public IntegerToken(C1XLBook b, int value)
 			: base(b, 0x1E)
 		{
 			_value = (ushort)value;

@@ -143,7 +143,7 @@ namespace C1.WPF.Excel.Tokens
 				case 0x19: return new AttributeToken(book, br);
 				case 0x1C: return new ErrorToken(book, br.ReadByte());
 				case 0x1D: return new BooleanToken(book, br.ReadByte() != 0);
-				case 0x1E: return new IntergerToken(book, br.ReadUInt16());
+				case 0x1E: return new IntegerToken(book, br.ReadUInt16());
 				case 0x1F: return new NumberToken(book, br.ReadDouble());
 			}
 			throw new NotSupportedException(string.Format(C1XLBook.GetString("Formula token 0x{0:X2} is not supported."), ptg));
