@@ -90,7 +90,7 @@ namespace C1.WPF.FlexGrid
                 // The template borders are flattened so the control blends into a grid cell.
                 var e = GetTemplateChild(name) as Border;
                 if (e != null)
-                    e.BorderThickness = new Thickness(0);
+                    e.BorderThickness = Util.Util.ThicknessEmpty;
             }
 
             // create drop down button
@@ -132,12 +132,11 @@ namespace C1.WPF.FlexGrid
             triangle.VerticalAlignment = VerticalAlignment.Center;
             triangle.Margin = new Thickness(4, 0, 4, 0);
             triangle.Opacity = OFF;
-            var border = new Border() 
+            return new Border() 
                 {    VerticalAlignment= VerticalAlignment.Stretch,
                      Background = new SolidColorBrush(Colors.Transparent),
                      Child = triangle
             };
-            return border;
         }
         void _btn_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {

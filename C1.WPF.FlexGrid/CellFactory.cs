@@ -99,9 +99,6 @@ namespace C1.WPF.FlexGrid
 			if (!grid.IsRangeValid(range))
 				return bdr;
 
-			// get data index
-			var data = grid.Cells;
-
 			// add content to cell container
 			CreateCellContentEditor(grid, bdr, range);
 
@@ -364,8 +361,8 @@ namespace C1.WPF.FlexGrid
 			{
 				// The sort state is read from the grid that owns the columns, which may not be
 				// this grid, for example when the header panel belongs to a different grid.
-				var cr = grid.Columns.Count > 0 ? grid.Columns[0].Grid : grid;
-				var sd = cr.GetColumnSort(range.Column);
+				var owner = grid.Columns.Count > 0 ? grid.Columns[0].Grid : grid;
+				var sd = owner.GetColumnSort(range.Column);
 				if (sd != null)
 				{
 					var glyph = GetGlyphSort(sd.Value, tb.Foreground);

@@ -131,11 +131,11 @@ namespace C1.WPF.FlexGrid
                 return;
 
             // only auto complete text typed by the user
-            bool k = _keyDown;
+            bool typed = _keyDown;
             // Consumed once per change, so programmatic edits in an editable box do not
             // autocomplete.
             _keyDown = false;
-            if (IsEditable && !k)
+            if (IsEditable && !typed)
                 return;
 
             // auto select item

@@ -383,20 +383,20 @@ namespace C1.WPF.FlexGrid {
 				_cols.GetItemSize(col), _rows.GetItemSize(row));
 			if (clipToView) {
 				if (!Rows.IsFrozen(row)) {
-					double hFrozenWidth = Rows.GetFrozenSize();
+					double frozenHeight = Rows.GetFrozenSize();
 					// Cells partly hidden under frozen rows are trimmed to start at the frozen
 					// edge, with height kept at zero or more.
-					if (rc.Y < hFrozenWidth) {
+					if (rc.Y < frozenHeight) {
 						double bottom = rc.Bottom;
-						rc.Y = hFrozenWidth;
+						rc.Y = frozenHeight;
 						rc.Height = Math.Max(0, bottom - rc.Y);
 					}
 				}
 				if (!Columns.IsFrozen(col)) {
-					double wFrozenWidth = Columns.GetFrozenSize();
-					if (rc.X < wFrozenWidth) {
+					double frozenWidth = Columns.GetFrozenSize();
+					if (rc.X < frozenWidth) {
 						double right = rc.Right;
-						rc.X = wFrozenWidth;
+						rc.X = frozenWidth;
 						rc.Width = Math.Max(0, right - rc.X);
 					}
 				}

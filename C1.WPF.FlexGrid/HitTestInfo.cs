@@ -54,7 +54,7 @@ namespace C1.WPF.FlexGrid {
 				// When no panel is given, the element under the mouse is found and its logical
 				// parents are walked up until a GridPanel appears; if none does, Row and Column
 				// stay -1.
-				var fe = _grid.InputHitTest(e.GetPosition((IInputElement) _grid)) as FrameworkElement;
+				var fe = _grid.InputHitTest(e.GetPosition(_grid)) as FrameworkElement;
 				while (fe != null && _panel == null) {
 					_panel = fe as GridPanel;
 					fe = fe.Parent as FrameworkElement;

@@ -488,13 +488,13 @@ namespace C1.WPF.FlexGrid
                 var curSelCol1 = sel.Column > -1 ? _grid.Columns[sel.Column] : null;
                 var curSelCol2 = sel.Column2 > -1 ? _grid.Columns[sel.Column2] : null;
 
-                var newPos = (int)_rcInsert.GetValue(Grid.ColumnProperty);
+                var oldPos = (int)_rcInsert.GetValue(Grid.ColumnProperty);
                 var dstCol = _dragTarget.Column;
-                // Move removes the item at newPos before inserting it, so every index after newPos
+                // Move removes the item at oldPos before inserting it, so every index after oldPos
                 // shifts down by one. For example, dragging column 2 to the insert mark before
                 // column 5 lands it at index 4.
-                if (dstCol > newPos) dstCol--; // moving to right so adjust by one
-                _htDown.Panel.Columns.Move(newPos, dstCol);
+                if (dstCol > oldPos) dstCol--; // moving to right so adjust by one
+                _htDown.Panel.Columns.Move(oldPos, dstCol);
 
                 _grid.OnDraggedColumn(new CellRangeEventArgs(_htDown.Panel, new CellRange(-1, dstCol)));
 
@@ -510,12 +510,12 @@ namespace C1.WPF.FlexGrid
                 var curSelRow1 = sel.Row > -1 ? _grid.Rows[sel.Row] : null;
                 var curSelRow2 = sel.Row2 > -1 ? _grid.Rows[sel.Row2] : null;
 
-                var newPos = (int)_rcInsert.GetValue(Grid.RowProperty);
+                var oldPos = (int)_rcInsert.GetValue(Grid.RowProperty);
                 var dstRow = _dragTarget.Row;
                 // Same shift as for columns. Dragging row 1 to the mark before row 4 moves it to
                 // index 3.
-                if (dstRow > newPos) dstRow--; // moving down so adjust by one
-                _htDown.Panel.Rows.Move(newPos, dstRow);
+                if (dstRow > oldPos) dstRow--; // moving down so adjust by one
+                _htDown.Panel.Rows.Move(oldPos, dstRow);
 
                 _grid.OnDraggedRow(new CellRangeEventArgs(_htDown.Panel, new CellRange(dstRow, -1)));
 

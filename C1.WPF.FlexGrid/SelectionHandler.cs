@@ -201,16 +201,14 @@ namespace C1.WPF.FlexGrid
                 // Only public static DependencyProperty fields of the exact runtime type are
                 // walked; this catches brush properties without knowing the element type in
                 // advance.
-                var fi0 = type.GetFields(BindingFlags.Static | BindingFlags.Public);
-                foreach (var fi in fi0)
+                foreach (var fi in type.GetFields(BindingFlags.Static | BindingFlags.Public))
                 {
                     var dp = fi.GetValue(null) as DependencyProperty;
                     if (dp != null)
                     {
                         // Only local values are read, so brushes coming from styles or inheritance
                         // on the freshly built cell are not copied over.
-                        var obj = src.ReadLocalValue(dp);
-                        var brush = obj as Brush;
+                        var brush = src.ReadLocalValue(dp) as Brush;
 
                         if (brush != null)
                         {
@@ -516,14 +514,12 @@ namespace C1.WPF.FlexGrid
                 sel = _grid.GetMergedRange(_grid.Cells, sel);
             }
 
-            var tmp = rowMove;
             // Forward moves start from the bottom or right edge of the merged block so they leave
             // it, rather than landing inside it again.
-            if (tmp == SelMove.Next || tmp == SelMove.NextCell)
+            if (rowMove == SelMove.Next || rowMove == SelMove.NextCell)
                 sel.Row = sel.BottomRow;
 
-            tmp = colMove;
-            if (tmp == SelMove.Next || tmp == SelMove.NextCell)
+            if (colMove == SelMove.Next || colMove == SelMove.NextCell)
                 sel.Column = sel.RightColumn;
             return sel;
         }
