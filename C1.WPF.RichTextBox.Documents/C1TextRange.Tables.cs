@@ -435,7 +435,7 @@ namespace C1.WPF.RichTextBox.Documents
                 {
                     cell.Remove();
                     // A cell that holds only an empty paragraph adds nothing.
-                    if (cell.Blocks.Count == 1 && cell.Blocks[0] is C1Paragraph p && TextMap.Length_(p.Inlines) == 0) continue;
+                    if (cell.Blocks.Count == 1 && cell.Blocks[0] is C1Paragraph p && TextMap.LengthOf(p.Inlines) == 0) continue;
                     while (cell.Blocks.Count > 0)
                     {
                         var block = cell.Blocks[0];

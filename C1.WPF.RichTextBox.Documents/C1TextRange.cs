@@ -187,7 +187,7 @@ namespace C1.WPF.RichTextBox.Documents
                     }
                     var target = first.Paragraph.Inlines;
                     var source = last.Paragraph.Inlines;
-                    var keep = target.Count == 1 && TextMap.Length_(target[0]) == 0 && source.Count > 0;
+                    var keep = target.Count == 1 && TextMap.LengthOf(target[0]) == 0 && source.Count > 0;
                     if (keep) target.RemoveAt(0);
                     while (source.Count > 0)
                     {
@@ -225,7 +225,7 @@ namespace C1.WPF.RichTextBox.Documents
         {
             if (p.Parent is C1TableCell cell && cell.Blocks.Count == 1)
             {
-                DeleteInline(p, 0, TextMap.Length_(p.Inlines));
+                DeleteInline(p, 0, TextMap.LengthOf(p.Inlines));
                 return;
             }
             RemoveBlock(p);
@@ -244,7 +244,7 @@ namespace C1.WPF.RichTextBox.Documents
         {
             if (text.Length == 0) return;
             var leaves = TextMap.Leaves(p.Inlines);
-            var run = leaves.Where(x => x.Key is C1Run && x.Value == k && TextMap.Length_(x.Key) == 0).Select(x => (C1Run)x.Key).FirstOrDefault();
+            var run = leaves.Where(x => x.Key is C1Run && x.Value == k && TextMap.LengthOf(x.Key) == 0).Select(x => (C1Run)x.Key).FirstOrDefault();
             if (run != null)
             {
                 run.Text = text;
@@ -390,7 +390,7 @@ namespace C1.WPF.RichTextBox.Documents
                 var leaves = TextMap.Leaves(piece.Paragraph.Inlines);
                 if (IsEmpty)
                 {
-                    var empty = leaves.FirstOrDefault(x => x.Value == piece.From && TextMap.Length_(x.Key) == 0).Key;
+                    var empty = leaves.FirstOrDefault(x => x.Value == piece.From && TextMap.LengthOf(x.Key) == 0).Key;
                     if (empty == null)
                     {
                         empty = new C1Run();
@@ -403,7 +403,7 @@ namespace C1.WPF.RichTextBox.Documents
                 }
                 foreach (var leaf in leaves)
                 {
-                    var len = TextMap.Length_(leaf.Key);
+                    var len = TextMap.LengthOf(leaf.Key);
                     if (leaf.Value >= piece.From && leaf.Value + len <= piece.To && (len > 0 || leaf.Value > piece.From && leaf.Value < piece.To)) result.Add(leaf.Key);
                 }
             }
@@ -421,7 +421,7 @@ namespace C1.WPF.RichTextBox.Documents
                 var leaves = TextMap.Leaves(piece.Paragraph.Inlines);
                 if (IsEmpty)
                 {
-                    var at = leaves.FirstOrDefault(x => x.Value == piece.From && TextMap.Length_(x.Key) == 0).Key
+                    var at = leaves.FirstOrDefault(x => x.Value == piece.From && TextMap.LengthOf(x.Key) == 0).Key
                         ?? leaves.Where(x => x.Value < piece.From).Select(x => x.Key).LastOrDefault()
                         ?? leaves.Select(x => x.Key).FirstOrDefault();
                     result.Add((C1TextElement)at ?? piece.Paragraph);
@@ -429,7 +429,7 @@ namespace C1.WPF.RichTextBox.Documents
                 }
                 foreach (var leaf in leaves)
                 {
-                    if (leaf.Value < piece.To && leaf.Value + TextMap.Length_(leaf.Key) > piece.From) result.Add(leaf.Key);
+                    if (leaf.Value < piece.To && leaf.Value + TextMap.LengthOf(leaf.Key) > piece.From) result.Add(leaf.Key);
                 }
             }
             return result;
@@ -631,7 +631,7 @@ namespace C1.WPF.RichTextBox.Documents
                     int i, j;
                     if (piece.From == piece.To)
                     {
-                        var leaf = TextMap.Leaves(inlines).LastOrDefault(x => x.Value < piece.From && x.Value + TextMap.Length_(x.Key) >= piece.From).Key;
+                        var leaf = TextMap.Leaves(inlines).LastOrDefault(x => x.Value < piece.From && x.Value + TextMap.LengthOf(x.Key) >= piece.From).Key;
                         var link = leaf == null ? null : leaf as C1Hyperlink ?? TextMap.Ancestor<C1Hyperlink>(leaf);
                         if (link != null) Unwrap(link);
                         continue;

@@ -193,7 +193,7 @@ namespace C1.WPF.RichTextBox.Documents
                     // RTF written by this class.
                     if (_fontTable.TryGetValue(0, out var fontFamilyStr))
                     {
-                        ((C1TextElement)_doc).FontFamily = new FontFamily(fontFamilyStr);
+                        _doc.FontFamily = new FontFamily(fontFamilyStr);
                     }
                     break;
                 case @"field":
@@ -1279,18 +1279,18 @@ namespace C1.WPF.RichTextBox.Documents
             var ff = e.FontFamily;
             // Only changes from the last written state are emitted; _currentStyle records what the
             // RTF stream already states.
-            if (ff != null && ff != ((C1TextElement)_currentStyle).FontFamily)
+            if (ff != null && ff != _currentStyle.FontFamily)
             {
-                ((C1TextElement)_currentStyle).FontFamily = ff;
+                _currentStyle.FontFamily = ff;
                 sb.AppendFormat(@"\f{0}", GetFontKey(ff));
             }
         }
         void SetFontSize(C1TextElement e, StringBuilder sb)
         {
             var sz = e.FontSize;
-            if (sz != ((C1TextElement)_currentStyle).FontSize)
+            if (sz != _currentStyle.FontSize)
             {
-                ((C1TextElement)_currentStyle).FontSize = sz;
+                _currentStyle.FontSize = sz;
                 // Pixels go to half-points with rounding: 16 px is 12pt, written as \fs24.
                 sb.AppendFormat(@"\fs{0}", (int)((((sz / 96)) * 72 * 2) + 0.5));
             }
@@ -1298,9 +1298,9 @@ namespace C1.WPF.RichTextBox.Documents
         void SetFontWeight(C1TextElement e, StringBuilder sb)
         {
             var fw = e.FontWeight;
-            if (fw != ((C1TextElement)_currentStyle).FontWeight)
+            if (fw != _currentStyle.FontWeight)
             {
-                ((C1TextElement)_currentStyle).FontWeight = fw;
+                _currentStyle.FontWeight = fw;
                 // Only Bold, ExtraBold and ExtraBlack count as bold; other weights such as
                 // SemiBold are written as \b0.
                 var isbold = fw == FontWeights.Bold || fw == FontWeights.ExtraBold || fw == FontWeights.ExtraBlack;
@@ -1310,9 +1310,9 @@ namespace C1.WPF.RichTextBox.Documents
         void SetFontStyle(C1TextElement e, StringBuilder sb)
         {
             var fl = e.FontStyle;
-            if (fl != ((C1TextElement)_currentStyle).FontStyle)
+            if (fl != _currentStyle.FontStyle)
             {
-                ((C1TextElement)_currentStyle).FontStyle = fl;
+                _currentStyle.FontStyle = fl;
                 sb.Append(e.FontStyle == FontStyles.Italic
                     ? @"\i"
                     : @"\i0");
@@ -1321,9 +1321,9 @@ namespace C1.WPF.RichTextBox.Documents
         void SetTextDecorations(C1TextElement e, StringBuilder sb)
         {
             var td = e.TextDecorations;
-            if (td != ((C1TextElement)_currentStyle).TextDecorations)
+            if (td != _currentStyle.TextDecorations)
             {
-                ((C1TextElement)_currentStyle).TextDecorations = td;
+                _currentStyle.TextDecorations = td;
                 sb.Append(e.TextDecorations != null
                     ? @"\ul"
                     : @"\ul0");
@@ -1335,7 +1335,7 @@ namespace C1.WPF.RichTextBox.Documents
             if (fg != null)
             {
                 Color fore = fg.Color;
-                var curr = ((C1TextElement)_currentStyle).Foreground as SolidColorBrush;
+                var curr = _currentStyle.Foreground as SolidColorBrush;
                 var currColor = curr != null
                     ? curr.Color
                     : System.Windows.Media.Colors.Transparent;
@@ -1343,14 +1343,14 @@ namespace C1.WPF.RichTextBox.Documents
                 // transparent is always written.
                 if (fore != currColor)
                 {
-                    ((C1TextElement)_currentStyle).Foreground = e.Foreground;
+                    _currentStyle.Foreground = e.Foreground;
                     sb.AppendFormat(@"\cf{0}", GetColorKey(fore));
                 }
             }
-            else if (((C1TextElement)_currentStyle).Foreground != null)
+            else if (_currentStyle.Foreground != null)
             {
                 // no colour after a colour is the automatic one, entry 0
-                ((C1TextElement)_currentStyle).Foreground = null;
+                _currentStyle.Foreground = null;
                 sb.Append(@"\cf0");
             }
         }
@@ -1382,9 +1382,9 @@ namespace C1.WPF.RichTextBox.Documents
         void SetTextAlignment(C1Block block, StringBuilder sb)
         {
             var ta = block.TextAlignment;
-            if (ta != ((C1Block)_currentStyle).TextAlignment)
+            if (ta != _currentStyle.TextAlignment)
             {
-                ((C1Block)_currentStyle).TextAlignment = ta;
+                _currentStyle.TextAlignment = ta;
                 switch (ta)
                 {
                     case C1TextAlignment.Left:
@@ -1406,7 +1406,7 @@ namespace C1.WPF.RichTextBox.Documents
         void SetMargin(C1Block block, StringBuilder sb)
         {
             var mrg = GetBlockMargin(block);
-            var cur = ((C1TextElement)_currentStyle).Margin;
+            var cur = _currentStyle.Margin;
 
             // Each side is written only when it differs from the last written margin; 16 px goes
             // out as 240 twips.
@@ -1426,15 +1426,15 @@ namespace C1.WPF.RichTextBox.Documents
             {
                 sb.AppendFormat(@"\sa{0}", (int)(mrg.Bottom * 1440 / 96));
             }
-            ((C1TextElement)_currentStyle).Margin = mrg;
+            _currentStyle.Margin = mrg;
         }
 
         void SetLineSpacing(C1Block block, StringBuilder sb)
         {
             var spacing = block.LineHeight; // multi-line spacing
-            if (spacing != ((C1TextElement)_currentStyle).LineHeight)
+            if (spacing != _currentStyle.LineHeight)
             {
-                ((C1TextElement)_currentStyle).LineHeight = spacing;
+                _currentStyle.LineHeight = spacing;
                 // RTF line spacing with \slmult1 is in 240ths of a single line, so LineHeight 1.5
                 // is written as \sl360; the parser divides by 240 to get 1.5 back.
                 sb.AppendFormat(@"\sl{0}\slmult1"/*mult : 0.n, not mult : (-n) - RTF specs, Word multiplied this value on 240*/, (int)(spacing * 240));

@@ -32,7 +32,7 @@ namespace C1.WPF.RichTextBox.Documents
             foreach (var p in Paragraphs(doc))
             {
                 if (Lines.Count > 0) pos++;
-                var len = Length_(p.Inlines);
+                var len = LengthOf(p.Inlines);
                 Lines.Add(new Line { Paragraph = p, Start = pos, Length = len });
                 pos += len;
             }
@@ -74,17 +74,17 @@ namespace C1.WPF.RichTextBox.Documents
             }
         }
 
-        internal static int Length_(IEnumerable<C1Inline> inlines)
+        internal static int LengthOf(IEnumerable<C1Inline> inlines)
         {
             int len = 0;
-            foreach (var inline in inlines) len += Length_(inline);
+            foreach (var inline in inlines) len += LengthOf(inline);
             return len;
         }
 
-        internal static int Length_(C1Inline inline)
+        internal static int LengthOf(C1Inline inline)
         {
             if (inline is C1Run run) return run.Text.Length;
-            if (inline is C1Span span) return Length_(span.Inlines);
+            if (inline is C1Span span) return LengthOf(span.Inlines);
             return 1;
         }
 
@@ -149,7 +149,7 @@ namespace C1.WPF.RichTextBox.Documents
                 int pos = 0;
                 OffsetOf(p.Inlines, inline, ref pos);
                 start = LineOf(p).Start + pos;
-                end = start + Length_(inline);
+                end = start + LengthOf(inline);
                 return;
             }
             start = end = -1;
@@ -195,7 +195,7 @@ namespace C1.WPF.RichTextBox.Documents
                 {
                     return OffsetOf(span.Inlines, target, ref pos);
                 }
-                pos += Length_(inline);
+                pos += LengthOf(inline);
             }
             return false;
         }
@@ -220,7 +220,7 @@ namespace C1.WPF.RichTextBox.Documents
                 else
                 {
                     list.Add(new KeyValuePair<C1Inline, int>(inline, pos));
-                    pos += Length_(inline);
+                    pos += LengthOf(inline);
                 }
             }
         }
@@ -236,7 +236,7 @@ namespace C1.WPF.RichTextBox.Documents
             {
                 if (pos >= offset) return i;
                 var inline = inlines[i];
-                var len = Length_(inline);
+                var len = LengthOf(inline);
                 if (offset < pos + len)
                 {
                     if (inline is C1Run run)
@@ -269,7 +269,7 @@ namespace C1.WPF.RichTextBox.Documents
             for (int i = 0; i < inlines.Count; i++)
             {
                 var inline = inlines[i];
-                var len = Length_(inline);
+                var len = LengthOf(inline);
                 if (offset > pos && offset < pos + len)
                 {
                     if (inline is C1Run run) SplitRun(run, offset - pos);

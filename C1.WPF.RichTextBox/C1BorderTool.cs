@@ -67,7 +67,7 @@ namespace C1.WPF.RichTextBox
             menu.Items.Add(MenuItem(C1.Silverlight.RichTextBox.Resources.C1_Silverlight_RichTextBox_Toolbar.Tools_BorderTool_InsideVerticalBorders, C1BorderFlags.Vertical));
             menu.Items.Add(new C1Separator());
             menu.Items.Add(ColorMenuItem());
-            menu.Items.Add(BorderMenuItem());
+            menu.Items.Add(WeightMenuItem());
             border.Child = menu;
             Content = border;
         }
@@ -105,7 +105,7 @@ namespace C1.WPF.RichTextBox
             return mi;
         }
 
-        private C1MenuItem BorderMenuItem()
+        private C1MenuItem WeightMenuItem()
         {
             var mi = new C1ThicknessMenuItem
             {

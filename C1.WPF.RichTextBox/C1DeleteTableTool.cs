@@ -58,7 +58,7 @@ namespace C1.WPF.RichTextBox {
 				if (RichTextBox != null) {
 					// Grouping the history makes each delete a single undo step, even when it
 					// changes many cells.
-					using (var running = new DocumentHistoryGroup(RichTextBox.DocumentHistory)) {
+					using (new DocumentHistoryGroup(RichTextBox.DocumentHistory)) {
 						action(RichTextBox.Selection);
 						// Focus goes back to the editor so typing can go on after the menu is
 						// used.

@@ -113,7 +113,7 @@ namespace C1.WPF.RichTextBox
                         RichTextBox.Selection.Start.InsertInline(inline);
                         // One handler serves both decode and download failures: it removes the
                         // placeholder and warns the user.
-                        var downloadFailed = new EventHandler<ExceptionEventArgs>((t,@do) =>
+                        var downloadFailed = new EventHandler<ExceptionEventArgs>((t, v) =>
                             {
                                 inline.Remove();
                                 C1.WPF.C1MessageBox.Show(

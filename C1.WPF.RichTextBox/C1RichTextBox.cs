@@ -287,7 +287,7 @@ namespace C1.WPF.RichTextBox
                 foreach (var inline in paragraph.Inlines.ToList())
                 {
                     new C1TextPointer(_document, pos).InsertInline(inline);
-                    pos += TextMap.Length_(inline);
+                    pos += TextMap.LengthOf(inline);
                 }
             }
             return pos;

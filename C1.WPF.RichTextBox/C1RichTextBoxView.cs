@@ -157,7 +157,7 @@ namespace C1.WPF.RichTextBox
                 if (child.InlineAlignment == C1VerticalAlignment.Subscript) view.BaselineAlignment = BaselineAlignment.Subscript;
                 if (child.InlineAlignment == C1VerticalAlignment.Superscript) view.BaselineAlignment = BaselineAlignment.Superscript;
                 inlines.Add(view);
-                var length = TextMap.Length_(child);
+                var length = TextMap.LengthOf(child);
                 _pieces.Add(new Piece { Element = view, Paragraph = paragraph, Start = _pos, Length = length });
                 _pos += length;
             }

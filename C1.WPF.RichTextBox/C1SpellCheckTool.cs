@@ -41,7 +41,7 @@ namespace C1.WPF.RichTextBox {
         return;
       }
       // The tool's own spell checker wins over the editor's when both are set.
-      var spellChecker = (SpellChecker ?? RichTextBox.SpellChecker) as C1SpellChecker;
+      var spellChecker = SpellChecker ?? RichTextBox.SpellChecker;
       CheckControlCompletedEventHandler handler = null;
       // The handler removes itself on the first completion, so later checks do not stack messages
       // from earlier runs.
