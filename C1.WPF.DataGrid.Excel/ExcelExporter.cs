@@ -252,7 +252,7 @@ namespace C1.WPF.DataGrid.Excel
                     XLColumn excelCol = targetContext.Sheet.Columns[colIdx];
                     if (Options.KeepColumnWidths && exportColumn.GridColumn.ActualWidth > 0)
                     {
-                        excelCol.Width = (int)this.PixelsToTwips(exportColumn.GridColumn.ActualWidth);
+                        excelCol.Width = this.PixelsToTwips(exportColumn.GridColumn.ActualWidth);
                     }
                     XLCell excelCell = targetContext.Sheet[targetContext.VertOffset, colIdx];
                     excelCell.Value = exportColumn.GetHeaderText();
@@ -263,7 +263,7 @@ namespace C1.WPF.DataGrid.Excel
                 this.FillCells(targetContext.Sheet, targetContext.VertOffset, targetContext.VertOffset, targetContext.HorzOffset, startColIdx - 1, SubstrateColor, true, true, true);
 
                 // update widths of indent columns (keep them to 1px)
-                int indentWidth = (int)this.PixelsToTwips(System.Math.Max(1, this.DataGrid.IndentWidth));
+                int indentWidth = this.PixelsToTwips(System.Math.Max(1, this.DataGrid.IndentWidth));
                 // Indent columns are sized to the grid indent width, but never less than one
                 // pixel.
                 for (int i = targetContext.HorzOffset; i < startColIdx; i++)
@@ -604,19 +604,19 @@ namespace C1.WPF.DataGrid.Excel
 				}
 				else if (propInfo == PropControl_Background)
 				{
-					var color = GetWinFormsColorFromBrushOrColor(value);
+					var color = GetColorFromBrushOrColor(value);
 					if (color.HasValue)
 						style.BackColor = color.Value;
 				}
 				else if (propInfo == PropControl_Foreground)
 				{
-					var color = GetWinFormsColorFromBrushOrColor(value);
+					var color = GetColorFromBrushOrColor(value);
 					if (color.HasValue)
 						style.ForeColor = color.Value;
 				}
 				else if (propInfo == PropGrid_HorizontalGridLinesBrush)
 				{
-					var color = GetWinFormsColorFromBrushOrColor(value);
+					var color = GetColorFromBrushOrColor(value);
 					if (color.HasValue)
 					{
 						style.BorderColorTop = color.Value;
@@ -629,7 +629,7 @@ namespace C1.WPF.DataGrid.Excel
 				}
 				else if (propInfo == PropGrid_VerticalGridLinesBrush)
 				{
-					var color = GetWinFormsColorFromBrushOrColor(value);
+					var color = GetColorFromBrushOrColor(value);
 					if (color.HasValue)
 					{
 						style.BorderColorLeft = color.Value;
@@ -684,9 +684,8 @@ namespace C1.WPF.DataGrid.Excel
         /// </summary>
         private void FillCells(XLSheet sheet, int fromRow, int toRow, int fromCol, int toCol, Color backColor, bool vertGridLines, bool horzGridLines, bool outline)
         {
-            var backgroundColor = backColor;
-            var verticalGridlinesColor = vertGridLines ? GetWinFormsColorFromBrushOrColor(SourceContext.DataGrid.VerticalGridLinesBrush) : null;
-            var horizontalGridlinesColor = horzGridLines ? GetWinFormsColorFromBrushOrColor(SourceContext.DataGrid.HorizontalGridLinesBrush) : null;
+            var verticalGridlinesColor = vertGridLines ? GetColorFromBrushOrColor(SourceContext.DataGrid.VerticalGridLinesBrush) : null;
+            var horizontalGridlinesColor = horzGridLines ? GetColorFromBrushOrColor(SourceContext.DataGrid.HorizontalGridLinesBrush) : null;
 
             // otherwise we see black outline around header
             for (int i = fromRow; i <= toRow; i++)
@@ -698,7 +697,7 @@ namespace C1.WPF.DataGrid.Excel
                     {
                         cell.Style = new XLStyle(sheet.Book);
                     }
-                    cell.Style.BackColor = backgroundColor;
+                    cell.Style.BackColor = backColor;
 
                     if (verticalGridlinesColor != null)
                     {
@@ -841,7 +840,7 @@ namespace C1.WPF.DataGrid.Excel
             }
         }
 
-		private static Color? GetWinFormsColorFromBrushOrColor(object brushOrColor)
+		private static Color? GetColorFromBrushOrColor(object brushOrColor)
 		{
 			var brush = brushOrColor as Brush;
 			if (brush != null)
@@ -858,8 +857,8 @@ namespace C1.WPF.DataGrid.Excel
 
         private Color GetSubstrateColor(System.Windows.Media.Brush brush)
         {
-            var collapsibleBackgroundColor = ExportUtils.BrushToColor(brush);
-            return (collapsibleBackgroundColor.HasValue ? collapsibleBackgroundColor.Value : Colors.White);
+            var brushColor = ExportUtils.BrushToColor(brush);
+            return (brushColor.HasValue ? brushColor.Value : Colors.White);
         }
 
         #endregion

@@ -68,8 +68,7 @@ namespace FreeDocumentViewer
                 reader.Close();
 
                 // The first non-empty line of the licence file becomes the window title.
-                Window licensebox = new LicenseBox(this, title, fulltext);
-                licensebox.ShowDialog();
+                new LicenseBox(this, title, fulltext).ShowDialog();
 
 
 

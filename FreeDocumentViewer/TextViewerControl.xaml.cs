@@ -184,20 +184,20 @@ namespace FreeDocumentViewer
                 SearchInTextBox(c1RichTextBox1, FindBox.Text, true, true);
         }
 
-        private void RibbonButton_Click(object sender, RoutedEventArgs e)
+        private void FindNext_Click(object sender, RoutedEventArgs e)
         {
             if (!String.IsNullOrEmpty(FindBox.Text))
                 SearchInTextBox(c1RichTextBox1, FindBox.Text, false, true);
         }
 
-        private void RibbonButton_Click_1(object sender, RoutedEventArgs e)
+        private void FindPrevious_Click(object sender, RoutedEventArgs e)
         {
 
             if (!String.IsNullOrEmpty(FindBox.Text))
                 SearchInTextBox(c1RichTextBox1, FindBox.Text, false, false);
         }
 
-        private void C1ToolbarButton_Click(object sender, RoutedEventArgs e)
+        private void SaveAs_Click(object sender, RoutedEventArgs e)
         {
             utils.FakeSave(((App)Application.Current).FileName);
         }

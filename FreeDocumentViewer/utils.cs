@@ -107,8 +107,7 @@ namespace FreeDocumentViewer
             // file's extension.
             sfd.Filter = filetypes.getFileDescription(ext.Trim('.')) + " (*" + ext + ")|*" + ext;
 
-            bool? result = sfd.ShowDialog();
-            if (result == true)
+            if (sfd.ShowDialog() == true)
             {
                 String d = sfd.FileName;
                 // Appends the original extension when the chosen name lacks it, so "copy" becomes

@@ -1,6 +1,6 @@
 // Stand-in for the outside data grid: it builds its rows (items, and a group row for each group of the
 // view's GroupDescriptions) from its ItemsSource's collection view and draws them as plain text; it
-// holds the members that the Excel export (001) reads.
+// holds the members that the Excel export (C1.WPF.DataGrid.Excel) reads.
 using System;
 using System.Collections;
 using System.Collections.Generic;

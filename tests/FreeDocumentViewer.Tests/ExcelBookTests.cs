@@ -31,7 +31,7 @@ namespace FreeDocumentViewer.Tests
 				w.Write(1.25);
 				w.WriteString("Hé", false);
 				w.Close();
-				w.Open((BiffCode)0x0A);
+				w.Open(BiffCode.EOF);
 				w.Close();
 			});
 			Assert.Equal(new byte[] { 0xE0, 0, 20, 0, 7, 0xFE, 0xFF, 0x78, 0x56, 0x34, 0x12 }, ms.ToArray()[..11]);
@@ -46,7 +46,7 @@ namespace FreeDocumentViewer.Tests
 			Assert.Equal(1.25, r.ReadDouble());
 			Assert.Equal("Hé", r.ReadString());
 			Assert.Throws<EndOfStreamException>(() => r.ReadByte());
-			Assert.Equal((BiffCode)0x0A, r.PeekCode());
+			Assert.Equal(BiffCode.EOF, r.PeekCode());
 			Assert.True(r.Read());
 			Assert.Equal(0, r.Size);
 			Assert.False(r.Read());
